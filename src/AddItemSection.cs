@@ -1,0 +1,8 @@
+using UnityEngine;
+using TMPro;
+
+public class AddItemSection : MonoBehaviour
+{
+    public TextMeshProUGUI HeaderLabelRef;
+    public RectTransform ListContainerRoot;
+}

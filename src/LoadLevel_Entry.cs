@@ -1,0 +1,7 @@
+using UnityEngine;
+using TMPro;
+
+public class LoadLevel_Entry : MonoBehaviour
+{
+    public TextMeshProUGUI LabelRef;
+}
