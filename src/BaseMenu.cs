@@ -10,7 +10,7 @@ public class BaseMenu : MonoBehaviour
     public Transform FallbackSelectionSearchRoot;
     public bool PersistentSelection = true;
     private GameObject m_Selection;
-    public virtual void Show(Dictionary<String, object> payload, Action onComplete)
+    public virtual void Show(Dictionary<String, object> payload = null, Action onComplete = null)
     {
         if(FallbackSelectionSearchRoot == null && StartSelectedObj != null)
         {
@@ -40,7 +40,7 @@ public class BaseMenu : MonoBehaviour
         }
     }
 
-    public virtual void Hide(Action onComplete, bool isInstant = false)
+    public virtual void Hide(Action onComplete = null, bool isInstant = false)
     {
         gameObject.SetActive(false);
         if (PersistentSelection && EventSystem.current != null)

@@ -41,10 +41,8 @@ public class BasicProp : PlaceableObject, ILevelWinTarget {
     }
 
     public override void OnStateChange(GameState state) {
-        if (state == GameState.Editor) {
-            if (m_PrevGameState == GameState.None || m_PrevGameState == GameState.Editor) {
-                _cacheResetPositions();
-            }
+        if (m_PrevGameState == GameState.None || m_PrevGameState == GameState.Editor) {
+            _cacheResetPositions();
         }
         _clearGrabbableCallbacks();
         m_WinTransform = transform;

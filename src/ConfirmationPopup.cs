@@ -17,7 +17,7 @@ public class ConfirmationPopup : BaseMenu
     public bool preLocalized;
 
     public ConfirmationResult OnResult;
-    public override void Show(Dictionary<String, object> payload, Action onComplete)
+    public override void Show(Dictionary<String, object> payload = null, Action onComplete = null)
     {
         if (!preLocalized)
         {

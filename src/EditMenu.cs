@@ -857,7 +857,7 @@ public class EditMenu : BaseMenu {
 		HideObjectSettingsPanel();
 	}
 	
-	public void SetMultiSelect(bool selecting, bool movingRotating) {
+	public void SetMultiSelect(bool selecting, bool movingRotating = false) {
 		if(selecting || movingRotating) {
 			SetRibbonVisible(false);
 		}

@@ -591,7 +591,7 @@ public class Gymnast : MonoBehaviour
             m_HandGrabJoint.connectedAnchor = grabbable.transform.TransformPoint(grabAnchor);
         }
 
-        if (grabbable.grabType != Grabbable.GrabType.Fixed)
+        if (grabbable.grabType != Grabbable.GrabType.FreeSpin)
         {
             JointSpring js = m_HandGrabJoint.spring;
             js.spring = grabbable.grabType == Grabbable.GrabType.LooseSpring ? LooseGrabSpring : HardGrabSpring;

@@ -364,7 +364,7 @@ public class ManagerGame : IGameStateReactor {
         bool wasFullRetry = fullRetry;
 
         if (!m_HasMidlevelCheckpoint && !fullRetry) {
-            if (LevelData.Instance.levelType == LevelData.LevelType.Play || LevelData.Instance.levelType == LevelData.LevelType.Tutorial) {
+            if (LevelData.Instance.levelType == LevelData.LevelType.Challenge || LevelData.Instance.levelType == LevelData.LevelType.Tutorial) {
                 fullRetry = true;
                 wasFullRetry = true;
             }
@@ -534,7 +534,7 @@ public class ManagerGame : IGameStateReactor {
         
         // show UI
         GameUIRef.Show(null, null);
-        bool addTimer = LevelData.Instance.levelType == LevelData.LevelType.Play || LevelData.Instance.levelType == LevelData.LevelType.FreePlay;
+        bool addTimer = LevelData.Instance.levelType == LevelData.LevelType.Challenge || LevelData.Instance.levelType == LevelData.LevelType.FreePlay;
         GameUIRef.SetTimerMode(addTimer ? GameUI.TimerMode.CountUp : GameUI.TimerMode.CountDown);
 
         if (LevelData.Instance.levelType == LevelData.LevelType.Arena) {

@@ -1,0 +1,9 @@
+public enum GameState
+{
+    None,
+    Editor,
+    Game,
+    Play = Game,
+    Running = Game,
+    Replay
+}

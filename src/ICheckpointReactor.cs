@@ -1,0 +1,5 @@
+public interface ICheckpointReactor
+{
+    void MarkCheckpoint();
+    void ResetToCheckpoint();
+}

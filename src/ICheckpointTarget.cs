@@ -1,0 +1,5 @@
+public interface ICheckpointTarget
+{
+    bool IsCheckpoint();
+    void SetAsCheckpoint(bool checkpoint);
+}

@@ -1,0 +1,4 @@
+public interface IObjectSettingsTarget
+{
+    void AddObjectSettingsUI(EditMenu menu);
+}

@@ -1,0 +1,8 @@
+public enum RecordingTrackType
+{
+    Booltrack,
+    FloatTrack,
+    IntegerTrack,
+    Vector3Track,
+    QuaternionTrack
+}
