@@ -1,0 +1,51 @@
+// Test helper: a fresh game through the host, as `dotnet run --project host` starts it, in its own data folder.
+using System;
+using System.IO;
+using Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public sealed class Play : IDisposable
+    {
+        public readonly string DataDir = Directory.CreateTempSubdirectory("gymnast-test").FullName;
+        readonly StringWriter m_Errors = new StringWriter();
+        readonly TextWriter m_OldErrors = Console.Error;
+
+        public Play()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+            Console.SetError(m_Errors);
+            HostApp.Start();
+        }
+
+        // Runs the host's commands in order; fails on a command's error line. Returns what the last one printed.
+        public string Do(params string[] commands)
+        {
+            string output = "";
+            foreach (string command in commands)
+            {
+                output = HostApp.Execute(command);
+                Assert.False(output.StartsWith("error:"), command + " -> " + output);
+            }
+            return output;
+        }
+
+        public string Screen() => HostApp.Execute("screen");
+
+        // What the scripts logged as errors (exceptions in magic methods included).
+        public string Errors => m_Errors.ToString();
+
+        public string[] Files(string folder) =>
+            Directory.Exists(Path.Combine(DataDir, folder)) ? Directory.GetFiles(Path.Combine(DataDir, folder)) : new string[0];
+
+        public void Dispose()
+        {
+            Console.SetError(m_OldErrors);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
+            Directory.Delete(DataDir, true);
+        }
+    }
+}
