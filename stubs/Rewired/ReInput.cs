@@ -2,7 +2,7 @@
 // Press: the button is down (value 1) for exactly the next frame. Hold: down on the next frame, then held until Release.
 // SetAxis: the value the action reads; going above 0 gives GetButtonDown, going below 0 gives GetNegativeButtonDown, on the next frame.
 // Release sets the value back to 0. Frames are counted by Time.frameCount. An action whose map category is disabled reads released / 0:
-// "UI" is always enabled, "Default" (play) and "Editor" start disabled and are switched by SetMapsEnabled.
+// "UI" is always enabled; "Default" (play) starts enabled (as the game's Rewired maps start) and "Editor" disabled; SetMapsEnabled switches them.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -67,6 +67,7 @@ namespace Rewired
             }
             enabledCategories.Clear();
             enabledCategories.Add("UI");
+            enabledCategories.Add("Default");
         }
 
         static int NextFrame => Time.frameCount + 1;
