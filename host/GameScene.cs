@@ -20,6 +20,8 @@ namespace Host
             Gymnast gymnast = GymnastPrefab.Build(prefabs, preview);
             Wiring.Make<PropFinder>("PropFinder").Props = PropPrefabs.Build(prefabs);
 
+            // made first so its Start (which clears it) runs before GameModeManager's starts play and recording
+            ReplayManager replay = Wiring.Make<ReplayManager>("ReplayManager");
             Wiring.Make<GameModeManager>("GameModeManager").startState = GameState.Editor;
 
             // the level: props are loaded under the root, beside the gymnast's start
@@ -45,7 +47,6 @@ namespace Host
 
             // play: ManagerGame and its UI
             ManagerGame game = Wiring.Make<ManagerGame>("ManagerGame");
-            game.enabled = false;
             game.InitializationOrder = -20;
             game.GymnastPrefabRef = gymnast;
             game.MainCameraRef = camera;
@@ -66,7 +67,6 @@ namespace Host
             game.ComboMultiplierCurve = Curve(0f, 1f, 1f, 1.5f, 5f, 3f, 10f, 5f);
 
             // replays
-            ReplayManager replay = Wiring.Make<ReplayManager>("ReplayManager");
             game.ReplayRef = replay;
             Manager_ReplayPlayback playback = Wiring.Make<Manager_ReplayPlayback>("ReplayPlayback");
             playback.ReplayRef = replay;

@@ -11,6 +11,9 @@ namespace Host
 {
     static class GymnastPrefab
     {
+        // the gymnast's physics layer: what tripwires look for
+        public const int Layer = 9;
+
         public static TrajectoryPreview BuildPreview(Transform prefabs)
         {
             GameObject go = Wiring.Make("TrajectoryPreview", prefabs);
@@ -39,6 +42,7 @@ namespace Host
             GymnastBodyPart Add(Part type, float x, float y, float mass, float radius, float length)
             {
                 GameObject go = Kit.Node(type.ToString(), root.transform, x, y);
+                go.layer = Layer;
                 Kit.Body(go, mass);
                 if (length > 0f)
                     Kit.Capsule(go, radius, length, 1);

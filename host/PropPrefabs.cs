@@ -254,12 +254,12 @@ namespace Host
             return prop;
         }
 
-        // A beam of length 2 from the ray root along its forward.
+        // A beam of length 2 from the ray root along its forward, tripped by the gymnast.
         static Tripwire Beam(GameObject go, Transform rayRoot)
         {
             Tripwire wire = go.AddComponent<Tripwire>();
             wire.RayRoot = rayRoot;
-            wire.RayMask = -1;
+            wire.RayMask = 1 << GymnastPrefab.Layer;
             wire.VisualRayRoot = Wiring.Make("Beam", rayRoot).transform;
             return wire;
         }

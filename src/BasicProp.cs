@@ -96,6 +96,7 @@ public class BasicProp : PlaceableObject, ILevelWinTarget {
         m_IsWinTarget = true;
         Grabbable[] grabbables = GetComponentsInChildren<Grabbable>();
         foreach (var grab in grabbables) {
+            grab.OnGrabbedEvent -= WinGrabCallback;
             grab.OnGrabbedEvent += WinGrabCallback;
         }
         // if theres only one grabbable, it's the one to win on
