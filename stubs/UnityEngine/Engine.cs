@@ -13,7 +13,8 @@ namespace UnityEngine
         // Unity's magic methods of one class, found by name on the most derived class first, private ones included.
         internal sealed class Magic
         {
-            public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, TriggerEnter, TriggerStay, TriggerExit;
+            public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, TriggerEnter, TriggerStay, TriggerExit,
+                CollisionEnter, CollisionStay, CollisionExit;
         }
 
         public static float FrameTime = 1f / 60f;
@@ -73,7 +74,8 @@ namespace UnityEngine
                     Awake = Find(t, "Awake"), OnEnable = Find(t, "OnEnable"), Start = Find(t, "Start"),
                     FixedUpdate = Find(t, "FixedUpdate"), Update = Find(t, "Update"), LateUpdate = Find(t, "LateUpdate"),
                     OnDisable = Find(t, "OnDisable"), OnDestroy = Find(t, "OnDestroy"),
-                    TriggerEnter = Find(t, "OnTriggerEnter", 1), TriggerStay = Find(t, "OnTriggerStay", 1), TriggerExit = Find(t, "OnTriggerExit", 1)
+                    TriggerEnter = Find(t, "OnTriggerEnter", 1), TriggerStay = Find(t, "OnTriggerStay", 1), TriggerExit = Find(t, "OnTriggerExit", 1),
+                    CollisionEnter = Find(t, "OnCollisionEnter", 1), CollisionStay = Find(t, "OnCollisionStay", 1), CollisionExit = Find(t, "OnCollisionExit", 1)
                 };
             }
             behaviours.Add(b);

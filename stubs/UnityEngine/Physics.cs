@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: physics without dynamics — colliders, shape queries and trigger events; bodies and joints keep their values.
+// Stand-in for the Unity engine: physics without dynamics — colliders, shape queries, trigger and collision events; bodies and joints keep their values.
 using System;
 using System.Collections.Generic;
 
@@ -9,7 +9,7 @@ namespace UnityEngine
         public static bool autoSimulation = true;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
-        static List<(Collider a, Collider b)> contacts = new List<(Collider, Collider)>();
+        static List<(Collider a, Collider b)> contacts = new List<(Collider, Collider)>(), touching = new List<(Collider, Collider)>();
 
         static (Collider, Collider) Key(Collider a, Collider b) => a.id < b.id ? (a, b) : (b, a);
 
@@ -24,6 +24,7 @@ namespace UnityEngine
         {
             ignored.Clear();
             contacts.Clear();
+            touching.Clear();
             autoSimulation = true;
             gravity = new Vector3(0, -9.81f, 0);
         }
@@ -93,7 +94,8 @@ namespace UnityEngine
             return hitInfo.collider != null;
         }
 
-        // One fixed step's trigger events: pairs of live colliders, one of them a trigger, not ignored, not on one body.
+        // One fixed step's contact events: pairs of live colliders, not ignored, not on one body; a pair with a trigger
+        // sends trigger events, one without sends collision events (after the trigger events) if a body is non-kinematic.
         internal static void Step()
         {
             List<Collider> all = Live(-1);
@@ -104,49 +106,68 @@ namespace UnityEngine
                 shapes[c] = c.Shape();
                 bodies[c] = c.attachedRigidbody;
             }
-            List<(Collider, Collider)> now = new List<(Collider, Collider)>();
-            HashSet<(Collider, Collider)> nowSet = new HashSet<(Collider, Collider)>();
+            List<(Collider a, Collider b)> trig = new List<(Collider, Collider)>(), touch = new List<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
-            {
-                if (!all[i].isTrigger) continue;
-                for (int j = 0; j < all.Count; j++)
+                for (int j = i + 1; j < all.Count; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    if (i == j || (b.isTrigger && j < i)) continue;
+                    bool trigger = a.isTrigger || b.isTrigger;
                     var key = Key(a, b);
-                    if (ignored.Contains(key)) continue;
-                    if (bodies[a] != null && ReferenceEquals(bodies[a], bodies[b])) continue;
-                    if (shapes[a].Overlaps(shapes[b]) && nowSet.Add(key))
-                        now.Add(key);
+                    if (ignored.Contains(key) || (bodies[a] != null && ReferenceEquals(bodies[a], bodies[b]))) continue;
+                    if (!trigger && !Dynamic(bodies[a]) && !Dynamic(bodies[b])) continue;
+                    if (shapes[a].Overlaps(shapes[b]))
+                        (trigger ? trig : touch).Add(key);
                 }
-            }
-            HashSet<(Collider, Collider)> before = new HashSet<(Collider, Collider)>(contacts);
+            contacts = Events(contacts, trig, false);
+            touching = Events(touching, touch, true);
+        }
+
+        static bool Dynamic(Rigidbody rb) => rb != null && !rb.isKinematic;
+
+        // Enter for new pairs, Stay for kept ones, Exit for ended ones whose colliders are both still live.
+        static List<(Collider a, Collider b)> Events(List<(Collider a, Collider b)> before, List<(Collider a, Collider b)> now, bool collision)
+        {
+            HashSet<(Collider, Collider)> was = new HashSet<(Collider, Collider)>(before), nowSet = new HashSet<(Collider, Collider)>(now);
             foreach (var p in now)
-                Send(p.Item1, p.Item2, before.Contains(p) ? 1 : 0);
-            foreach (var p in contacts)
+                Send(p.a, p.b, was.Contains(p) ? 1 : 0, collision);
+            foreach (var p in before)
                 if (!nowSet.Contains(p) && Alive(p.a) && Alive(p.b))
-                    Send(p.a, p.b, 2);
-            contacts = now;
+                    Send(p.a, p.b, 2, collision);
+            return now;
         }
 
         static bool Alive(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy;
 
-        static void Send(Collider a, Collider b, int kind)
+        static void Send(Collider a, Collider b, int kind, bool collision)
         {
-            Deliver(a, b, kind);
-            Deliver(b, a, kind);
+            Deliver(a, b, kind, collision);
+            Deliver(b, a, kind, collision);
+        }
+
+        // The impulse on c's body that stops the approach: relative velocity times the reduced mass of the non-kinematic bodies.
+        static Collision Hit(Collider c, Collider other)
+        {
+            Rigidbody a = c.attachedRigidbody, b = other.attachedRigidbody;
+            float ma = Dynamic(a) ? a.mass : 0, mb = Dynamic(b) ? b.mass : 0;
+            Vector3 rel = (b != null ? b.velocity : Vector3.zero) - (a != null ? a.velocity : Vector3.zero);
+            return new Collision { collider = other, impulse = rel * (ma == 0 ? mb : mb == 0 ? ma : ma * mb / (ma + mb)) };
         }
 
         // To the scripts on the collider's object and on its Rigidbody's object (disabled scripts too, as Unity does).
-        static void Deliver(Collider c, Collider other, int kind)
+        static void Deliver(Collider c, Collider other, int kind, bool collision)
         {
             List<Component> targets = new List<Component>(c.gameObject.components);
             Rigidbody rb = c.attachedRigidbody;
             if (rb != null && rb.gameObject != c.gameObject)
                 targets.AddRange(rb.gameObject.components);
+            object arg = collision ? Hit(c, other) : other;
             foreach (Component t in targets)
                 if (t is MonoBehaviour b && !b.destroyed && b.e_Awoken)
-                    Engine.Call(b, kind == 0 ? b.e_Magic.TriggerEnter : kind == 1 ? b.e_Magic.TriggerStay : b.e_Magic.TriggerExit, other);
+                {
+                    Engine.Magic m = b.e_Magic;
+                    Engine.Call(b, collision ? (kind == 0 ? m.CollisionEnter : kind == 1 ? m.CollisionStay : m.CollisionExit)
+                        : (kind == 0 ? m.TriggerEnter : kind == 1 ? m.TriggerStay : m.TriggerExit), arg);
+                }
         }
     }
 
