@@ -789,9 +789,7 @@ public class ManagerEditor : IGameStateReactor {
     private void _removeAllSignalsConnectedTo(PlaceableObject obj) {
         // remove all our own
         var sigSrc = obj.GetComponentInChildren<SignalSource>();
-        if (sigSrc == null) { return; }
-
-        while(sigSrc.ConnectionCount > 0) {
+        while(sigSrc != null && sigSrc.ConnectionCount > 0) {
             sigSrc.RemoveConnection(0);
         }
 

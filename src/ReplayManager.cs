@@ -384,11 +384,7 @@ public class ReplayManager : MonoBehaviour
 			return 0;
 		}
 
-		if (m_LastKeyPos < MaxKeyframes-1)
-		{
-			return m_LastKeyPos + 1;
-		}
-
-		return 0;
+		// the next frame to write is the oldest kept
+		return m_LastKeyPos;
 	}
 }
