@@ -127,6 +127,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ArenaEndsOnAHardHitToTheHead()
+        {
+            using var play = new Play();
+            Level(play, Obj(1, "BasicBar", "3,1.4"), "'levelType':1,'arenaTime':60");
+            play.Do("press Action", "frames 2");
+            Rigidbody head = Player.GetBodyPart(Part.Head).GetComponent<Rigidbody>();
+            head.velocity = new Vector3(0.1f, 0f, 0f);
+            play.Do("move Head 3 1.4", "frames 2");
+            Assert.False(Player.IsKOed);
+            Assert.DoesNotContain("menu LevelComplete", play.Screen());
+            head.velocity = new Vector3(20f, 0f, 0f);
+            play.Do("move Head 0 0", "frames 2", "move Head 3 1.4", "frames 2");
+            Assert.True(Player.IsKOed);
+            Assert.Contains("menu LevelComplete", play.Screen());
+        }
+
+        [Fact]
         public void WinPaths()
         {
             using var play = new Play();
