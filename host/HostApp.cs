@@ -249,6 +249,16 @@ namespace Host
                 foreach (string item in block.Items)
                     sb.AppendLine("  " + item);
             }
+            // the editor's cursor as the view shows it: where it is, the highlighted prop under it, the held prop
+            EditorCursor cursor = UnityEngine.Object.FindObjectOfType<EditorCursor>();
+            if (cursor != null && cursor.enabled)
+            {
+                Vector3 p = cursor.transform.position;
+                PlaceableObject held = cursor.ActiveObject;
+                string Prop(PlaceableObject o) => o != null ? Label(o.gameObject, active) : "none";
+                sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "cursor: {0:0.##} {1:0.##} angle {2:0.#} over {3} holding {4}",
+                    Math.Round(p.x, 2) + 0.0, Math.Round(p.y, 2) + 0.0, cursor.transform.eulerAngles.z, Prop(held == null ? cursor.PendingObject : null), Prop(held)));
+            }
             GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
             sb.Append("selected: " + (selected != null ? Label(selected, active) : "none"));
             return sb.ToString();
@@ -289,7 +299,7 @@ namespace Host
             Selectable sel = go.GetComponent<Selectable>();
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled && sel == null)
-                return "image " + go.name;
+                return "image " + Label(go, active);
             if (sel == null)
                 return null;
             string label = Label(go, active);

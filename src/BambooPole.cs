@@ -59,7 +59,7 @@ public class BambooPole : IGameStateReactor, IObjectSettingsTarget, IPropSeriali
     }
 
     public void AddObjectSettingsUI(EditMenu menu) {
-        menu.ObjectSettingsAddSlider("bamboo_start_angle", -sAngleRange/5, sAngleRange/5, true, m_StartAngle, _angleChanged, _angleValProvider);
+        menu.ObjectSettingsAddSlider("bamboo_start_angle", -sAngleRange/5, sAngleRange/5, true, m_StartAngle / 5.0f, _angleChanged, _angleValProvider);
     }
 
     private void _angleChanged(float a) {

@@ -59,6 +59,7 @@ public class Tripwire : IGameStateReactor
 
         // Reset state
         m_HadHit = false;
+        if (m_SigSrc != null) m_SigSrc.SignalOn = false;
     }
 
 }

@@ -194,5 +194,48 @@ Shows("text TrickCallout: \"Airtime +100\"", "text TrickTotal: \"875\"");
             Shows("text Points: \"950\"", "text ComboCount: \"1.9<size=40>x\"");
             Assert.Equal("", play.Errors);
         }
+
+        [Fact]
+        public void PropRules()
+        {
+            using var play = new Play();
+            string path = ",'isCyclical':false,'nodeCount':3,'node0':'0,0,0','node1':'1.5,-1.5,0','node2':'0,-3,0'";
+            // a tripwire and a tripwire track, each wired to a track that moves with its signal; a pose matcher wired to a screen
+            Level(play, Obj(1, "Tripwire", "3,-3", ",'signals':[2]") + Track(2, "3,3", 0) + Obj(3, "TripwireTrack", "-4,0", ",'signals':[4]" + path) +
+                Track(4, "-3,3", 0) + Obj(5, "BambooPole", "6,-2", ",'startAngle':20") + Obj(6, "TrackWall", "-8,0", path) + Obj(7, "SlackTrapeze", "8,4") +
+                Obj(8, "PoseMatcher", "0,3", ",'signals':[9]") + Obj(9, "MessageScreen", "0,6", ",'msgList':['a','b']"));
+            TrackMover[] movers = Object.FindObjectsOfType<TrackMover>().OrderBy(m => m.transform.position.x).ToArray();
+            float[] Moved(string torso)
+            {
+                float[] before = movers.Select(m => m.CurrentInterp).ToArray();
+                play.Do("move Torso " + torso, "frames 3", "move Torso 10 10", "frames 3");
+                return movers.Select((m, i) => m.CurrentInterp - before[i]).ToArray();
+            }
+            // the first pose held for its time sends the screen its message (auto-advancing past the first)
+            play.Do("frames 300");
+            Assert.Equal("b", Object.FindObjectOfType<MessageScreen>().TextRef.text);
+            Assert.Equal(new[] { 0f, 0f }, Moved("10 10"));
+            float[] tripped = Moved("4 -3");
+            Assert.True(tripped[0] == 0f && tripped[1] > 0f);
+            // the track's nodes crossed out of order start it over; in order, the last one sends its signal
+            Assert.Equal(0f, Moved("-4 -3")[0]);
+            Assert.Equal(0f, Moved("-4 0")[0] + Moved("-2.5 -1.5")[0]);
+            Assert.True(Moved("-4 -3")[0] > 0f);
+            // a reset while the wire is tripped clears its signal
+            play.Do("move Torso 4 -3", "frames 3", "press Reset", "frames 3");
+            Assert.Equal(0f, Moved("10 10")[1]);
+
+            BambooPole pole = Object.FindObjectOfType<BambooPole>();
+            Assert.Equal(37.5f, pole.Sections[3].body.transform.eulerAngles.z, 1);
+            play.Do("move Hand " + pole.BarRef.position.x + " " + pole.BarRef.position.y, "frames 3");
+            Assert.True(Player.IsGrabbing);
+            Assert.Equal(5, Object.FindObjectsOfType<Collider>().Count(c => c.name.StartsWith("TrackWall_")));
+            SlackTrapeze trapeze = Object.FindObjectOfType<SlackTrapeze>();
+            trapeze.BarBodyRef.position = new Vector3(9f, 3f, 0f);
+            play.Do("frames 5");
+            Assert.Equal(315f, trapeze.BarJointRef.targetRotation.eulerAngles.z, 1);
+            Assert.All(trapeze.GetComponentsInChildren<VisualRope>(), r => Assert.Equal(9f, r.GetPointAt(r.PointCount - 1).pos.x));
+            Assert.Equal("", play.Errors);
+        }
     }
 }
