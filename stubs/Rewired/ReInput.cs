@@ -12,7 +12,6 @@ namespace Rewired
     {
         public int id { get; }
         public string name { get; }
-        public string descriptiveName => name;
         internal readonly string category;
         internal float axis;
         internal bool held;

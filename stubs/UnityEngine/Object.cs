@@ -106,7 +106,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);

@@ -269,7 +269,6 @@ namespace UnityEngine
 
     public class PhysicMaterial : Object
     {
-        public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
     }
 
     public class Collider : Component
@@ -353,7 +352,7 @@ namespace UnityEngine
 
     public struct SoftJointLimit
     {
-        public float limit, bounciness, contactDistance;
+        public float limit;
     }
 
     public enum ConfigurableJointMotion { Locked, Limited, Free }
@@ -376,8 +375,8 @@ namespace UnityEngine
     {
         public Vector3 secondaryAxis = Vector3.up;
         public ConfigurableJointMotion xMotion, yMotion, zMotion, angularXMotion, angularYMotion, angularZMotion;
-        public SoftJointLimit linearLimit, lowAngularXLimit, highAngularXLimit, angularYLimit, angularZLimit;
-        public JointDrive xDrive, yDrive, zDrive, angularXDrive, angularYZDrive;
+        public SoftJointLimit linearLimit, lowAngularXLimit, highAngularXLimit;
+        public JointDrive xDrive, yDrive, zDrive, angularXDrive;
         public Quaternion targetRotation = Quaternion.identity;
         public Vector3 targetPosition;
     }
