@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using Rewired;
 using TMPro;
@@ -30,21 +29,6 @@ namespace Host
             }
             Engine.Reset();
             ReInput.ResetInput();
-
-            // the game's statics as a new process has them
-            SelectedLevel.desiredGameState = GameState.None;
-            SelectedLevel.levelName = "";
-            SelectedLevel.levelData = "";
-            SelectedLevel.isUserLevel = false;
-            SelectedLevel.isEditingLevel = false;
-            SelectedLevel.levelSet = null;
-            SelectedLevel.levelIdx = 0;
-            SelectedLevel.isArena = false;
-            const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
-            typeof(MenuManager).GetField("CurrentPayload", statics).SetValue(null, null);
-            typeof(MenuManager).GetField("LastMenu", statics).SetValue(null, MenuManager.MenuSemantic.MainMenu);
-            PlayerSave.Current = null;
-            InputOwner.ClearAll();
 
             SceneManager.LoadScene(Scenes[0]);
             Engine.RunFrame();

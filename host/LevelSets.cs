@@ -12,7 +12,6 @@ namespace Host
 
         public static LevelSet Tutorial { get { Load(); return s_Tutorial; } }
         public static LevelSet Challenge { get { Load(); return s_Challenge; } }
-        public static LevelSet[] All => new[] { Tutorial, Challenge };
 
         static void Load()
         {

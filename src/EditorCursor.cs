@@ -131,6 +131,7 @@ public class EditorCursor : IGameStateReactor {
 	public void StartMultiEdit()
 	{
 		m_PosAccum = transform.position;
+		m_RotateAccum = transform.eulerAngles.z;
 	}
 	
 	public PlaceableObject PendingObject

@@ -113,7 +113,7 @@ public class LevelSetSelect : BaseMenu
 
             bool force = PlayerSave.Current.IsLevelSetUnlocked(entry.nameKey);
             entry.SetupNow(this, totalMedalsAcquired, medalsForThis, medalsForThisSetTotal, force);
-            if (!force && totalMedalsAcquired >= entry.RequiredMedals)
+            if (!force && totalMedalsAcquired >= medalsForThisSetTotal)
             {
                 PlayerSave.Current.MarkLevelSetUnlocked(entry.nameKey);
                 PlayerSave.Current.Serialize();

@@ -3,7 +3,8 @@ using UnityEngine;
 
 public class LocManager : MonoBehaviour
 {
-    public static LocManager Instance;
+    static LocManager m_Instance;
+    public static LocManager Instance { get { return m_Instance; } }
 
     // the shipped strings file: `key=text` lines, `#` comments
     public TextAsset Strings;
@@ -12,7 +13,7 @@ public class LocManager : MonoBehaviour
 
     void Awake()
     {
-        Instance = this;
+        m_Instance = this;
         m_Strings = new Dictionary<string, string>();
         if (Strings == null)
         {

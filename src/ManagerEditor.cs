@@ -485,7 +485,10 @@ public class ManagerEditor : IGameStateReactor {
     }
 
     public void DataAction(EditMenu.DataAction action, string param) {
-        if (action == EditMenu.DataAction.Save) {
+        if (action == EditMenu.DataAction.Save || action == EditMenu.DataAction.SaveAs) {
+            if (action == EditMenu.DataAction.SaveAs) {
+                m_SaveFilename = null;
+            }
             _save();
             EditMenuRef.DeleteButton.interactable = true;
         }

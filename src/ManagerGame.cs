@@ -399,6 +399,8 @@ public class ManagerGame : IGameStateReactor {
             m_AllowScoring = true;
             GameUIRef.ResetScore();
             m_HasMidlevelCheckpoint = false;
+            this.ReplayRef.Prepare();
+            this.ReplayRef.StartRecording();
         }
         else {
             this._restoreCheckpoint();

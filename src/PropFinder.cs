@@ -2,14 +2,15 @@ using UnityEngine;
 
 public class PropFinder : MonoBehaviour
 {
-    public static PropFinder Instance { get; private set; }
+    static PropFinder m_Instance;
+    public static PropFinder Instance { get { return m_Instance; } }
 
     // the prop prefabs; a prop's asset name is its prefab's name
     public PlaceableObject[] Props;
 
     void Awake()
     {
-        Instance = this;
+        m_Instance = this;
     }
 
     public string[] GetAllPropAssetNames()

@@ -59,7 +59,10 @@ public class Tripwire : IGameStateReactor
 
         // Reset state
         m_HadHit = false;
-        if (m_SigSrc != null) m_SigSrc.SignalOn = false;
+        if (m_SigSrc != null)
+        {
+            m_SigSrc.SignalOn = false;
+        }
     }
 
 }

@@ -2,14 +2,15 @@ using UnityEngine;
 
 public class UIFrameCheck : MonoBehaviour
 {
-    public static UIFrameCheck Instance { get; private set; }
+    static UIFrameCheck m_Instance;
+    public static UIFrameCheck Instance { get { return m_Instance; } }
 
     // set by whoever handles this frame's UICancel press, so it is handled once
     public bool CancelProcessed;
 
     void Awake()
     {
-        Instance = this;
+        m_Instance = this;
     }
 
     void LateUpdate()

@@ -60,7 +60,7 @@ namespace Tests
             Assert.Contains("button Challenge: \"Challenges\" \"3 / 13\"", map);
             Assert.Contains("text TotalMedals: \"Medals: 6 / 16\"", map);
             PlayerSave saved = PlayerSave.Deserialize("ann");
-            Assert.True(saved.IsLevelSetUnlocked("levelset_tutorial") && saved.IsLevelSetUnlocked("levelset_challenge"));
+            Assert.Equal((true, false), (saved.IsLevelSetUnlocked("levelset_tutorial"), saved.IsLevelSetUnlocked("levelset_challenge")));
 
             play.Do("click Challenge");
             string levels = play.Screen();

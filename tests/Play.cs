@@ -1,6 +1,7 @@
 // Test helper: a fresh game through the host, as `dotnet run --project host` starts it, in its own data folder.
 using System;
 using System.IO;
+using System.Reflection;
 using Host;
 using Xunit;
 
@@ -18,6 +19,20 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
             Console.SetError(m_Errors);
+            // the game's statics as a new process has them
+            SelectedLevel.desiredGameState = GameState.None;
+            SelectedLevel.levelName = "";
+            SelectedLevel.levelData = "";
+            SelectedLevel.isUserLevel = false;
+            SelectedLevel.isEditingLevel = false;
+            SelectedLevel.levelSet = null;
+            SelectedLevel.levelIdx = 0;
+            SelectedLevel.isArena = false;
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+            typeof(MenuManager).GetField("CurrentPayload", statics).SetValue(null, null);
+            typeof(MenuManager).GetField("LastMenu", statics).SetValue(null, MenuManager.MenuSemantic.MainMenu);
+            PlayerSave.Current = null;
+            InputOwner.ClearAll();
             HostApp.Start();
         }
 

@@ -381,7 +381,6 @@ namespace UnityEngine
                 co.wait = y;
                 co.frame = Time.frameCount;
                 if (y is WaitForSeconds ws) co.until = Time.s_Time + ws.seconds;
-                else if (y is WaitForSecondsRealtime wr) co.until = Time.s_Unscaled + wr.seconds;
                 return;
             }
         }
@@ -395,7 +394,6 @@ namespace UnityEngine
                 bool ready = endOfFrame ? w is WaitForEndOfFrame
                     : !(w is WaitForEndOfFrame) && co.frame < Time.frameCount &&
                       (w is WaitForSeconds ? Time.s_Time >= co.until
-                      : w is WaitForSecondsRealtime ? Time.s_Unscaled >= co.until
                       : w is Coroutine c ? c.done : true);
                 if (ready) Step(co);
             }
@@ -568,12 +566,6 @@ namespace UnityEngine
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }

@@ -12,7 +12,6 @@ namespace UnityEngine.Events
     {
         readonly List<Delegate> m_Calls = new List<Delegate>();
         protected void Add(Delegate d) => m_Calls.Add(d);
-        protected void Remove(Delegate d) => m_Calls.Remove(d);
         protected Delegate[] Calls() => m_Calls.ToArray();
         public void RemoveAllListeners() => m_Calls.Clear();
     }
@@ -21,7 +20,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke()
         {
             foreach (Delegate d in Calls())
@@ -33,7 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Calls())

@@ -22,12 +22,8 @@ namespace UnityEngine
         public TextAsset() : this("") { }
     }
 
-    public class Shader : Object { }
-
     public class Material : Object
     {
-        public Material(Shader shader) { }
-        public Material() { }
         public Color color = Color.white;
         public readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
         public void SetVector(string name, Vector4 value) => vectors[name] = value;

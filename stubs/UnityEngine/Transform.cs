@@ -121,13 +121,6 @@ namespace UnityEngine
             else
                 rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self)
-                localRotation = m_LocalRotation * Quaternion.Euler(eulers);
-            else
-                rotation = Quaternion.Euler(eulers) * rotation;
-        }
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
