@@ -5,6 +5,7 @@ using Cinemachine;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using static Host.Kit;
 
 namespace Host
@@ -123,8 +124,8 @@ namespace Host
             ui.RetryPromptLabelRef = Label("RetryHint", ui.RetryPromptRef.transform);
 
             VideoPlayerUI video = Ui<VideoPlayerUI>("VideoPlayer", canvas);
-            video.ClipNameLabel = Label("Clip", video.transform);
-            Label("SkipHint", video.transform, "Press Submit or Cancel to skip");
+            video.VideoPlayerRef = video.gameObject.AddComponent<VideoPlayer>();
+            video.Clips = new[] { new VideoClip("BasicControls", 3) };
             video.gameObject.SetActive(false);
             ui.VideoPlayerRef = video;
             return ui;

@@ -16,7 +16,7 @@ namespace Host
     public static class HostApp
     {
         static readonly string[] Scenes = { "menus", "game" };
-        static readonly string[] Commands = { "frames", "press", "hold", "release", "axis", "click", "type", "choose", "slide", "move", "screen", "quit" };
+        static readonly string[] Commands = { "frames", "press", "hold", "release", "axis", "click", "type", "choose", "slide", "move", "turn", "push", "screen", "quit" };
         static bool s_Registered;
 
         public static void Start()
@@ -114,6 +114,10 @@ namespace Host
                     });
                 case "move":
                     return Move(name, rest);
+                case "turn":
+                    return Turn(name, rest);
+                case "push":
+                    return Push(name, rest);
                 case "screen":
                     return Screen();
                 default:
@@ -174,6 +178,33 @@ namespace Host
             Rigidbody body = t.GetComponent<Rigidbody>();
             if (body != null)
                 body.position = pos;
+            return "";
+        }
+
+        // Turns an object about the view axis as physics would; no frame runs.
+        static string Turn(string name, string rest)
+        {
+            Transform t = Find<Transform>(name).FirstOrDefault();
+            if (t == null)
+                return "error: no active object named " + name;
+            if (!TryNumber(rest, out float degrees))
+                return "error: turn NAME DEGREES";
+            t.rotation = Quaternion.Euler(0f, 0f, degrees);
+            return "";
+        }
+
+        // Gives an object's bodies (its own and those under it) a velocity as physics would; no frame runs.
+        static string Push(string name, string rest)
+        {
+            Transform t = Find<Transform>(name).FirstOrDefault();
+            Rigidbody[] bodies = t != null ? t.GetComponentsInChildren<Rigidbody>() : new Rigidbody[0];
+            if (bodies.Length == 0)
+                return "error: no active body named " + name;
+            string[] nums = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (nums.Length != 2 || !TryNumber(nums[0], out float vx) || !TryNumber(nums[1], out float vy))
+                return "error: push NAME VX VY";
+            foreach (Rigidbody body in bodies)
+                body.velocity = new Vector3(vx, vy, 0f);
             return "";
         }
 

@@ -71,8 +71,8 @@ namespace Host
             // level select, its list, arena section and entry prefab
             levels.ShowOnStart = false;
             levels.FallbackSelectedSet = LevelSets.Tutorial;
-            levels.TotalMedalCountRef = Kit.Label("TotalMedals", levels.transform);
             GameObject headers = Kit.Ui("Headers", levels.transform);
+            levels.TotalMedalCountRef = Kit.Label("TotalMedals", headers.transform);
             Kit.Label("TimeHeader", headers.transform).text = "Time";
             Kit.Label("ScoreHeader", headers.transform).text = "Score";
             levels.HideIfTutorial = new[] { headers };

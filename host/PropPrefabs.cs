@@ -29,7 +29,9 @@ namespace Host
             s_Curves = new[] { Curve("Linear", "curve_linear", Kit.Curve(0f, 0f, 1f, 1f)), Curve("EaseInOut", "curve_ease_in_out", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f))) };
             return new PlaceableObject[]
             {
-                BasicBar(), Rope(), SlackTrapeze(), BambooPole(), Track(), TrackWall(), Tripwire(), TripwireTrack(),
+                BasicBar("BasicBar", "NormalBar", Grabbable.GrabType.HardSpring), BasicBar("SpinningBar", "SpinnyBar", Grabbable.GrabType.FreeSpin),
+                Rope(), SlackTrapeze(), BambooPole(), Track("Track", "MovingTrack", TrackMover.MovementStyle.PingPong),
+                Track("SlidingTrack", "SlidingTrack", TrackMover.MovementStyle.SlideFreely), TrackWall(), Tripwire(), TripwireTrack(),
                 TriggerGrabbable(), MessageScreen(), PlayerHolder(), PoseMatcher(), LandingMat(), WinRegion(), Collectible(),
                 Tutorial01(), Tutorial02(), Tutorial03()
             };
@@ -109,11 +111,11 @@ namespace Host
             go.AddComponent<CheckpointReactorBasePhysics>();
         }
 
-        static BasicProp BasicBar()
+        static BasicProp BasicBar(string name, string type, Grabbable.GrabType grab)
         {
-            BasicProp prop = Prop<BasicProp>("BasicBar", "NormalBar");
+            BasicProp prop = Prop<BasicProp>(name, type);
             Checkpoints(prop.gameObject);
-            Grabbable bar = Bar(prop.transform, "Bar", 0f, 0f, Grabbable.GrabType.HardSpring);
+            Grabbable bar = Bar(prop.transform, "Bar", 0f, 0f, grab);
             BasicBarRig rig = bar.gameObject.AddComponent<BasicBarRig>();
             GameObject rigRoot = Kit.Node("RigRoot", prop.transform, 0f, 0f, 0.5f);
             rig.RigRoot = rigRoot.transform;
@@ -228,15 +230,16 @@ namespace Host
             return track;
         }
 
-        static BasicProp Track()
+        static BasicProp Track(string name, string type, TrackMover.MovementStyle style)
         {
-            BasicProp prop = Prop<BasicProp>("Track", "MovingTrack");
+            BasicProp prop = Prop<BasicProp>(name, type);
             Checkpoints(prop.gameObject);
             TrackParts(prop, s_Section, s_Endpoint, Vector2.zero, new Vector2(3f, 0f));
             TrackMover mover = prop.gameObject.AddComponent<TrackMover>();
             mover.MySignalProcessor = Input(prop.gameObject, "Track");
             mover.CurveOptions = s_Curves;
             mover.SelectedCurve = "Linear";
+            mover.movementStyle = style;
             mover.MovementDuration = 5f;
             mover.PauseDuration = 0.5f;
             Grabbable bar = Bar(prop.transform, "Bar", 0f, 0f, Grabbable.GrabType.HardSpring);
@@ -339,7 +342,8 @@ namespace Host
             return prop;
         }
 
-        // Poses for the pose matcher, by index: standing tall, reaching up, tucking the hips, pulling up.
+        // Poses for the pose matcher, by index, each angle a part's turn from the one above it (the gymnast stands
+        // straight with its arm raised): arms down, knees bent, a tuck, a pull-up, a pike.
         static GymnastPose[] Poses()
         {
             GymnastPose Pose(string name, params (JointName joint, float angle)[] angles)
@@ -351,10 +355,11 @@ namespace Host
             }
             return new[]
             {
-                Pose("pose_stand"),
-                Pose("pose_reach", (JointName.Shoulder, 20f)),
-                Pose("pose_tuck", (JointName.Waist, -15f), (JointName.Knee, -15f)),
-                Pose("pose_pullup", (JointName.Elbow, 25f), (JointName.Shoulder, -10f))
+                Pose("pose_arms_down", (JointName.Shoulder, 160f)),
+                Pose("pose_knees_bent", (JointName.Knee, -100f)),
+                Pose("pose_tuck", (JointName.Waist, -90f), (JointName.Knee, -120f)),
+                Pose("pose_pullup", (JointName.Shoulder, 20f), (JointName.Elbow, 130f)),
+                Pose("pose_pike", (JointName.Waist, -100f))
             };
         }
 

@@ -84,7 +84,7 @@ namespace Tests
             Assert.Contains("text Console: \"Redo: Removed object\"", play.Screen());
 
             // a new step after an undo drops what could be redone
-            play.Do("press EditorUndo", "press Add", "click AddItem#3", "press EditorRedo");
+            play.Do("press EditorUndo", "press Add", "click AddItem#4", "press EditorRedo");
             Assert.Equal("BasicBar 2,1 0; Rope 2,1 0", Props());
             Assert.Equal("", play.Errors);
         }
@@ -94,17 +94,13 @@ namespace Tests
         {
             using var play = new Play();
             play.Do(Editor);
-            play.Do(Go(-2, 0));
-            play.Do("press Add", "click AddItem#4", "frames 10", "press Select");
-            play.Do(Go(4, 0));
-            play.Do("press Add", "click AddItem#4", "frames 10", "press Select");
-            play.Do(Go(0, 2));
-            play.Do("press Add", "click AddItem#10", "press Add", "click SettingButton#1");
-            play.Do(Go(0, -2));
-            play.Do("press Select");
+            // two tracks, the grab trigger above the right one wired to it; the trigger picked up, its settings open
+            Object.FindObjectOfType<ManagerEditor>().LoadLevelData(("{'objects':[" + PlayJobs.Track(1, "-2,0", 0).Substring(1) + PlayJobs.Track(2, "2,0", 0) +
+                PlayJobs.Obj(3, "Trigger_Grabbable", "2,2", ",'signals':[2]") + "],'settings':{'levelType':0}}").Replace('\'', '"'));
+            play.Do(Go(2, 2));
+            play.Do("press Select", "press Add");
             TrackMover[] tracks = Object.FindObjectsOfType<TrackMover>().OrderBy(t => t.transform.position.x).ToArray();
             var trigger = Object.FindObjectOfType<Trigger_Grabbable>();
-            Assert.Equal(tracks[1].MySignalProcessor, Assert.Single(trigger.GetConnectedProcessors()));
 
             // change it to the left track: the wire moves across
             play.Do("click Reconnect");

@@ -97,14 +97,15 @@ namespace Tests
         public void Settings()
         {
             using var play = new Play();
-            play.Do("click Back", "click Settings", "choose GameSpeed 0", "choose ControlSetting 1");
+            play.Do("click Back", "click Settings", "choose GameSpeed 0", "choose ControlSetting 1", "choose FocusFactor 0", "choose GrabAssist 0");
             string prefs = File.ReadAllText(Path.Combine(play.DataDir, "PlayerPrefs.txt"));
-            Assert.Contains("GameSpeed\t0", prefs);
-            Assert.Contains("ControlSetting\t1", prefs);
+            Assert.Contains("GameSpeed\t0\nControlSetting\t1\nFocusFactor\t0\nGrabAssist\t0", prefs.Replace("\r", ""));
             play.Do("click Back", "click Start", "click New", "click OK", "click Select", "click Tutorial", "click LevelSelect_Entry#2", "frames 2");
             Assert.Equal(0.6667f, Time.timeScale);
             var swapper = UnityEngine.Object.FindObjectOfType<GymnastControllerSwapper>();
             Assert.All(swapper.Controllers, c => Assert.Equal(c.controlType == GymnastControllerSwapper.ControlType.Simplified, c.controller.enabled));
+            play.Do("hold Focus", "frames 30");
+            Assert.Equal(0.6667f * 0.1f, Time.timeScale, 4);
         }
 
         [Fact]

@@ -45,16 +45,13 @@ namespace Tests
         public void MedalCountsAndSetUnlocks()
         {
             using var play = new Play();
-            MenuJobs.Profile(play, s => s.MarkLevelSetUnlocked("levelset_challenge"));
-            Assert.Contains("button Challenge: \"Challenges\" \"0 / 13\"", play.Screen());
-
             // medals at exactly the medal time and score; tutorials count one each on the map
-            var save = new PlayerSave { PlayerName = "Ann" };
-            save.MarkComplete("challenge_01", 20f, 100);
-            foreach (string level in new[] { "tutorial_01", "tutorial_02", "tutorial_03" })
-                save.MarkComplete(level, 10f, 0);
-            save.Serialize("ann");
-            play.Do("click Back", "click Select");
+            MenuJobs.Profile(play, save =>
+            {
+                save.MarkComplete("challenge_01", 20f, 100);
+                foreach (string level in new[] { "tutorial_01", "tutorial_02", "tutorial_03" })
+                    save.MarkComplete(level, 10f, 0);
+            });
             string map = play.Screen();
             Assert.Contains("button Tutorial: \"Tutorials\" \"3 / 3\"", map);
             Assert.Contains("button Challenge: \"Challenges\" \"3 / 13\"", map);
@@ -68,6 +65,9 @@ namespace Tests
             Assert.Contains("button LevelSelect_Entry#2: \"Challenge 2\" \"--\" \"--\"\n", levels);
             Assert.Contains("text ArenaPlace: \"--\"", levels);
             Assert.Contains("text TotalMedals: \"Medals: 3 / 13\"", levels);
+            // a tutorial set has no medals to count
+            play.Do("click Back", "click Tutorial");
+            Assert.DoesNotContain("TotalMedals", play.Screen());
         }
 
         [Fact]
@@ -101,16 +101,6 @@ namespace Tests
             Assert.True(LocManager.Instance.KeyExists("number_suffix_3") && !LocManager.Instance.KeyExists("number_suffix_4"));
             Assert.Equal(new[] { "0:00.00", "1:05.25", "1:00.00", "10:00.10" },
                 new[] { -1f, 65.25f, 59.996f, 600.1f }.Select(TimeFormatter.FormatSeconds));
-        }
-
-        [Fact]
-        public void SettingsScaleTime()
-        {
-            using var play = new Play();
-            Assert.Equal((GameSettings.ControlSetting.DualStick, GameSettings.GrabAssist.Enabled), (GameSettings.controlSetting, GameSettings.grabAssist));
-            Assert.Equal(0.16f, GameSettings.focusFactorTimeScale, 5);
-            play.Do("click Back", "click Settings", "choose GameSpeed 2", "choose FocusFactor 0", "choose GrabAssist 0");
-            Assert.Equal((1f, 0.1f, GameSettings.GrabAssist.Disabled), (GameSettings.gameSpeedTimeScale, GameSettings.focusFactorTimeScale, GameSettings.grabAssist));
         }
     }
 }

@@ -14,10 +14,14 @@ namespace Tests
         public readonly string DataDir = Directory.CreateTempSubdirectory("gymnast-test").FullName;
         readonly StringWriter m_Errors = new StringWriter();
         readonly TextWriter m_OldErrors = Console.Error;
+        readonly string m_OldHome = Environment.GetEnvironmentVariable("HOME");
 
         public Play()
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+            // the user's home (where replays are exported, on the Desktop) is the test's own folder too
+            Environment.SetEnvironmentVariable("HOME", DataDir);
+            Directory.CreateDirectory(Path.Combine(DataDir, "Desktop"));
             Console.SetError(m_Errors);
             // the game's statics as a new process has them
             SelectedLevel.desiredGameState = GameState.None;
@@ -60,6 +64,7 @@ namespace Tests
         {
             Console.SetError(m_OldErrors);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
+            Environment.SetEnvironmentVariable("HOME", m_OldHome);
             Directory.Delete(DataDir, true);
         }
     }

@@ -30,10 +30,14 @@ namespace Tests
             play.Do("frames 2");
         }
 
+        // The arm and leg parts turned (degrees from upright) as the player would pose them, then some frames.
+        internal static string[] Pose(int upperArm, int arm, int femur, int leg, int frames) =>
+            new[] { "turn UpperArm " + upperArm, "turn Arm " + arm, "turn Femur " + femur, "turn Leg " + leg, "frames " + frames };
+
         internal static string Obj(int id, string asset, string xy, string more = "") =>
             ",{'assetName':'" + asset + "','assetID':" + id + ",'position':'" + xy + ",0','rotation':'0,0,0,1'" + more + "}";
 
-        internal static string Track(int id, string xy, int behaviour) => Obj(id, "Track", xy, ",'isCyclical':false,'nodeCount':2,'node0':'0,0,0'," +
+        internal static string Track(int id, string xy, int behaviour, string asset = "Track") => Obj(id, asset, xy, ",'isCyclical':false,'nodeCount':2,'node0':'0,0,0'," +
             "'node1':'2,0,0','trackCurve':'Linear','trackMovementDur':4,'trackStartInterp':0,'trackPauseDur':0,'signalBehaviour':" + behaviour);
 
         [Fact]
@@ -70,6 +74,10 @@ namespace Tests
             PlayerSave.Deserialize("ann").GetLevelData("challenge_01", out int count, out float time, out int score, out bool chalk);
             Assert.Equal((1, 0, false), (count, score, chalk));
             Assert.Contains("text Time: \"" + TimeFormatter.FormatSeconds(time) + "\"", screen);
+            // won again after a retry: counted once more
+            play.Do("click Retry", "press Action", "move Hand 3.5 1.4", "frames 20");
+            PlayerSave.Deserialize("ann").GetLevelData("challenge_01", out count, out _, out _, out _);
+            Assert.Equal(2, count);
             play.Do("click Next", "frames 2");
             Assert.Equal(("challenge_02", 1), (LevelData.Instance.levelName, SelectedLevel.levelIdx));
             Assert.Contains("menu GameUI", play.Screen());
@@ -88,16 +96,19 @@ namespace Tests
         {
             using var play = new Play();
             Challenge(play, "LevelSelect_Entry#1");
-            play.Do("press Action", "move Hand 0 2", "frames 3", "move Head 0.75 0", "frames 3");
+            // let go flying, as physics would: the spin, a twist and the airtime add up until the next grab banks them
+            play.Do("press Action", "push Gymnast 4 0", "move Hand 0 2", "frames 3", "move Head 0.75 0", "frames 3");
             Assert.Contains("text TrickCallout: \"Front Spin +25\"", play.Screen());
             play.Do("press Twist", "frames 10");
             string trick = play.Screen();
             Assert.Contains("text TrickCallout: \"Twist +50\"", trick);
             Assert.Contains("text TrickTotal: \"75\"", trick);
             Assert.Contains("text Points: \"0\"", trick);
+            play.Do("frames 70");
+            Assert.Contains("text TrickCallout: \"Airtime +100\"", play.Screen());
             play.Do("move Hand 1.75 1.4", "frames 60");
             string banked = play.Screen();
-            Assert.Contains("text Points: \"75\"", banked);
+            Assert.Contains("text Points: \"175\"", banked);
             Assert.Contains("text ComboCount: \"1.5<size=40>x\"", banked);
             Assert.Equal("", play.Errors);
         }
@@ -188,14 +199,34 @@ namespace Tests
         public void Tutorials()
         {
             using var play = new Play();
-            play.Do("click New", "type NameInput Ann", "click OK", "click Select", "click Tutorial", "click LevelSelect_Entry#1", "press UISubmit", "frames 960");
+            play.Do("click New", "type NameInput Ann", "click OK", "click Select", "click Tutorial", "click LevelSelect_Entry#1", "press UISubmit", "frames 170");
+            Assert.Contains("menu VideoPlayer", play.Screen());
+            play.Do("frames 10");
+            Assert.DoesNotContain("menu VideoPlayer", play.Screen());
+            // each pose held for its time: standing still matches none
+            play.Do("frames 600");
+            Assert.Contains("Move your arms and legs to match the pose.", play.Screen());
+            play.Do(Pose(0, 0, 0, -100, 240));
+            Assert.Contains("Nice! Now match this pose.", play.Screen());
+            play.Do(Pose(0, 0, -90, 150, 240));
+            Assert.Contains("One more pose.", play.Screen());
+            play.Do(Pose(0, 0, 0, -100, 240));
             Assert.Contains("Reach up and grab the bar.", play.Screen());
             play.Do("move Hand 2 1.4", "frames 3");
             Assert.Contains("to let go.", play.Screen());
             play.Do("press Action", "move Torso 0 -3", "frames 60", "click Next", "frames 400");
             Assert.Contains("Point your arms at the bar", play.Screen());
-            play.Do("move Hand 0.58 0.92", "frames 60", "move Hand 2.9 1.4", "frames 1200");
+            play.Do("move Hand 0.58 0.92", "frames 60", "move Hand 2.9 1.4", "frames 600");
+            Assert.Contains("to pull up with your arms.", play.Screen());
+            // pull-ups and hangs with bent knees in turn, then tucks and pikes
+            string[][] poses = { Pose(20, 150, 0, 0, 45), Pose(0, 0, 0, -100, 45), Pose(0, 0, -90, 150, 45), Pose(0, 0, -100, -100, 45) };
+            foreach (int pose in new[] { 0, 1, 0, 1, 0, 2 })
+                play.Do(poses[pose]);
+            Assert.Contains("to pull up your legs.", play.Screen());
+            foreach (int pose in new[] { 3, 2, 3, 2 })
+                play.Do(poses[pose]);
             Assert.Contains("to avoid the obstacles.", play.Screen());
+            play.Do(Pose(0, 0, 0, 0, 1));
             play.Do("move Torso 7 -3", "frames 60", "click Next", "frames 5");
             Assert.Contains("Swing back and forth to build speed.", play.Screen());
             Assert.Equal(new Vector3(0f, 0.6f, 0f), At(Part.Pelvis));

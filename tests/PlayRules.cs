@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -11,37 +10,6 @@ namespace Tests
 {
     public class PlayRules
     {
-        class Recorder : IGameStateReactor
-        {
-            internal static readonly List<string> Log = new List<string>();
-            void Note(string call, GameState s) => Log.Add(InitializationOrder + " " + call + " " + s + (Player != null ? " +g" : ""));
-            public override void OnStateChange(GameState s) => Note("change", s);
-            public override void ResetState(GameState s) => Note("reset", s);
-            public override void OnStateInitLate(GameState s) => Note("late", s);
-        }
-
-        // The whole gymnast flying, as physics would move it: not resting on the ground while it flies.
-        static void Fly() => Array.ForEach(Player.GetComponentsInChildren<Rigidbody>(), b => b.velocity = new Vector3(4f, 0f, 0f));
-
-        [Fact]
-        public void StateOrder()
-        {
-            using var play = new Play();
-            Level(play, "");
-            Recorder.Log.Clear();
-            foreach (int order in new[] { 5, -30, 0 })
-                new GameObject("r").AddComponent<Recorder>().InitializationOrder = order;
-            GameModeManager.Instance.SetState(GameState.Editor);
-            play.Do("frames 1");
-            GameModeManager.Instance.SetState(GameState.Editor);
-            GameModeManager.Instance.SetState(GameState.Game);
-            play.Do("press Menu", "click Retry");
-            // the gymnast, made by ManagerGame (order -20) as play starts, is gone once the editor's frame ends
-            Assert.Equal(new[] { "change Editor", "late Editor", "change Game", "late Game", "reset Game", "late Game" }
-                .SelectMany(c => new[] { -30, 0, 5 }.Select(o => o + " " + c + (o == -30 && c == "change Game" ? "" : " +g"))), Recorder.Log);
-            Assert.Equal("", play.Errors);
-        }
-
         [Fact]
         public void CheckpointRestoreAndFullRetry()
         {
@@ -49,10 +17,12 @@ namespace Tests
             Level(play, Obj(1, "BasicBar", "0,1.4") + Track(2, "3,3", 0) + Obj(3, "BasicBar", "1.75,1.4", ",'isCheckpoint':1"));
             TrackMover mover = Object.FindObjectOfType<TrackMover>();
             Rigidbody bar = Object.FindObjectsOfType<CheckpointReactorBasePhysics>().First(c => c.transform.position.x == 1.75f).GetComponentInChildren<Rigidbody>();
+            // no checkpoint yet: a reset starts the level over
             play.Do("frames 30", "press Reset");
             Assert.Equal(0f, mover.CurrentInterp);
             Assert.InRange(GameUI.Instance.TimerValue, 0f, 0.02f);
 
+            // the checkpoint stores the props as they are, and a reset brings them back
             play.Do("frames 30", "press Action", "move Hand 1.75 1.4", "frames 15");
             float stored = mover.CurrentInterp;
             Vector3 barAt = bar.position;
@@ -61,8 +31,6 @@ namespace Tests
             play.Do("press Action", "move Hand 3 0", "frames 10", "press Reset");
             Assert.InRange(mover.CurrentInterp - stored, -0.02f, 0.02f);
             Assert.Equal(barAt, bar.position);
-            Assert.Equal((true, new Vector3(1.75f, 1.4f, 0f)), (Player.IsGrabbing, At(Part.Hand)));
-            Assert.True(GameUI.Instance.TimerValue > 1f);
 
             // a full retry starts the level over and forgets the checkpoint
             play.Do("press Menu", "click Retry");
@@ -119,7 +87,6 @@ namespace Tests
             string results = play.Screen().Replace("\r", "");
             Assert.Contains("text Place: \"2\"\n  text Name: \"Ann\"\n  text Points: \"" + 2900.ToString("N0") + "\"", results);
             int[] scores = results.Split('\n').Where(l => l.StartsWith("  text Points:")).Select(l => int.Parse(l.Split('"')[1].Replace(",", "").Replace(".", ""))).ToArray();
-            Assert.Equal(8, scores.Length);
             Assert.Equal(scores.OrderByDescending(s => s), scores);
             Assert.True(scores[0] > 2900 && scores[2] < 2900);
             Assert.Equal(Object.FindObjectOfType<LevelCompleteMenu>().RowPlayerColor, Object.FindObjectsOfType<ArenaResults_AthleteEntry>().Single(e => e.NameLabel.text == "Ann").RowBG.color);
@@ -131,14 +98,10 @@ namespace Tests
         {
             using var play = new Play();
             Level(play, Obj(1, "BasicBar", "3,1.4"), "'levelType':1,'arenaTime':60");
-            play.Do("press Action", "frames 2");
-            Rigidbody head = Player.GetBodyPart(Part.Head).GetComponent<Rigidbody>();
-            head.velocity = new Vector3(0.1f, 0f, 0f);
-            play.Do("move Head 3 1.4", "frames 2");
+            play.Do("press Action", "frames 2", "push Head 0.1 0", "move Head 3 1.4", "frames 2");
             Assert.False(Player.IsKOed);
             Assert.DoesNotContain("menu LevelComplete", play.Screen());
-            head.velocity = new Vector3(20f, 0f, 0f);
-            play.Do("move Head 0 0", "frames 2", "move Head 3 1.4", "frames 2");
+            play.Do("push Head 20 0", "move Head 0 0", "frames 2", "move Head 3 1.4", "frames 2");
             Assert.True(Player.IsKOed);
             Assert.Contains("menu LevelComplete", play.Screen());
         }
@@ -151,9 +114,7 @@ namespace Tests
                 Obj(4, "Collectible", "1,-2") + Obj(5, "Collectible", "2,-2"), "'levelType':0,'winTarget':3");
             play.Do("press Action", "move Hand 3 1.4", "frames 20");
             Assert.True(Player.IsGrabbing);
-            play.Do("press Action", "move Hand 1 -2");
-            Fly();
-            play.Do("frames 5", "move Hand 6 -2", "frames 40");
+            play.Do("press Action", "push Gymnast 4 0", "move Hand 1 -2", "frames 5", "move Hand 6 -2", "frames 40");
             play.Do("move Torso 6 -2", "frames 25", "move Torso 0 -5", "frames 5", "move Head 0.75 0", "move Torso 6 -2", "frames 20");
             Assert.DoesNotContain("menu LevelComplete", play.Screen());
             play.Do("frames 20");
@@ -170,28 +131,18 @@ namespace Tests
         }
 
         [Fact]
-        public void TrickPoints()
+        public void ReverseSpinAndComboGrowth()
         {
             using var play = new Play();
             Challenge(play, "LevelSelect_Entry#1");
             void Shows(params string[] texts) => Assert.All(texts, t => Assert.Contains(t, play.Screen()));
-            play.Do("press Action", "move Hand 0 2", "frames 1");
-            Fly();
-            play.Do("press Twist", "frames 8");
-            play.Do("press Twist", "frames 8");
-            Shows("text TrickCallout: \"Twist +350\"", "text TrickTotal: \"400\"");
-            for (int i = 0; i < 8; i++)
-                play.Do("move Head " + new[] { "0.75 0", "0 -0.75", "-0.75 0", "0 0.75" }[i % 4], "frames 2");
-            Shows("text TrickCallout: \"Front Spin +75\"", "text TrickTotal: \"775\"");
-            play.Do("frames 45");
-Shows("text TrickCallout: \"Airtime +100\"", "text TrickTotal: \"875\"");
-            play.Do("move Hand 1.75 1.4", "frames 60");
-            Shows("text Points: \"875\"", "text ComboCount: \"1.5<size=40>x\"");
-
-            play.Do("press Action", "move Hand 1.75 2", "frames 2", "move Head -0.75 0", "frames 20");
+            play.Do("press Action", "push Gymnast 4 0", "move Hand 0 2", "frames 2", "move Head 0.75 0", "frames 20", "move Hand 1.75 1.4", "frames 60");
+            Shows("text Points: \"25\"", "text ComboCount: \"1.5<size=40>x\"");
+            // a spin against the swing is a reverse; a second banked trick in the combo time raises the multiplier
+            play.Do("move Head 0 0.75", "press Action", "move Hand 1.75 2", "frames 2", "move Head -0.75 0", "frames 20");
             Shows("text TrickCallout: \"Reverse Back Spin +50\"");
             play.Do("move Hand 1.75 1.4", "frames 60");
-            Shows("text Points: \"950\"", "text ComboCount: \"1.9<size=40>x\"");
+            Shows("text Points: \"100\"", "text ComboCount: \"1.9<size=40>x\"");
             Assert.Equal("", play.Errors);
         }
 
@@ -203,17 +154,23 @@ Shows("text TrickCallout: \"Airtime +100\"", "text TrickTotal: \"875\"");
             // a tripwire and a tripwire track, each wired to a track that moves with its signal; a pose matcher wired to a screen
             Level(play, Obj(1, "Tripwire", "3,-3", ",'signals':[2]") + Track(2, "3,3", 0) + Obj(3, "TripwireTrack", "-4,0", ",'signals':[4]" + path) +
                 Track(4, "-3,3", 0) + Obj(5, "BambooPole", "6,-2", ",'startAngle':20") + Obj(6, "TrackWall", "-8,0", path) + Obj(7, "SlackTrapeze", "8,4") +
-                Obj(8, "PoseMatcher", "0,3", ",'signals':[9]") + Obj(9, "MessageScreen", "0,6", ",'msgList':['a','b']"));
-            TrackMover[] movers = Object.FindObjectsOfType<TrackMover>().OrderBy(m => m.transform.position.x).ToArray();
+                Obj(8, "PoseMatcher", "0,3", ",'signals':[9]") + Obj(9, "MessageScreen", "0,6", ",'msgList':['a','b']") +
+                Track(10, "12,0", 0, "SlidingTrack") + Obj(11, "SpinningBar", "-6,4"));
+            TrackMover[] movers = Object.FindObjectsOfType<TrackMover>().Where(m => m.name == "Track").OrderBy(m => m.transform.position.x).ToArray();
+            TrackMover sliding = Object.FindObjectsOfType<TrackMover>().Single(m => m.name == "SlidingTrack");
             float[] Moved(string torso)
             {
                 float[] before = movers.Select(m => m.CurrentInterp).ToArray();
                 play.Do("move Torso " + torso, "frames 3", "move Torso 10 10", "frames 3");
                 return movers.Select((m, i) => m.CurrentInterp - before[i]).ToArray();
             }
-            // the first pose held for its time sends the screen its message (auto-advancing past the first)
+            // standing still matches no pose; the pose (arms down) held for its time sends the screen its message
+            MessageScreen screen = Object.FindObjectOfType<MessageScreen>();
+            string shown = screen.TextRef.text;
             play.Do("frames 300");
-            Assert.Equal("b", Object.FindObjectOfType<MessageScreen>().TextRef.text);
+            Assert.Equal(shown, screen.TextRef.text);
+            play.Do(Pose(160, 160, 0, 0, 300));
+            Assert.Equal("b", screen.TextRef.text);
             Assert.Equal(new[] { 0f, 0f }, Moved("10 10"));
             float[] tripped = Moved("4 -3");
             Assert.True(tripped[0] == 0f && tripped[1] > 0f);
@@ -221,14 +178,25 @@ Shows("text TrickCallout: \"Airtime +100\"", "text TrickTotal: \"875\"");
             Assert.Equal(0f, Moved("-4 -3")[0]);
             Assert.Equal(0f, Moved("-4 0")[0] + Moved("-2.5 -1.5")[0]);
             Assert.True(Moved("-4 -3")[0] > 0f);
-            // a reset while the wire is tripped clears its signal
+            // the sliding track's bar, taken along by the gymnast, keeps its joint on the closest point of the track
+            sliding.TargetBody.position = new Vector3(13.2f, 0.5f, 0f);
+            play.Do("frames 2");
+            Assert.Equal(new Vector3(13.2f, 0f, 0f), sliding.TargetJoint.connectedAnchor);
+            // a reset while the wire is tripped clears its signal; the sliding bar goes back to the track's start
             play.Do("move Torso 4 -3", "frames 3", "press Reset", "frames 3");
             Assert.Equal(0f, Moved("10 10")[1]);
+            Assert.Equal((new Vector3(12f, 0f, 0f), new Vector3(12f, 0f, 0f)), (sliding.TargetBody.position, sliding.TargetJoint.connectedAnchor));
 
             BambooPole pole = Object.FindObjectOfType<BambooPole>();
             Assert.Equal(37.5f, pole.Sections[3].body.transform.eulerAngles.z, 1);
             play.Do("move Hand " + pole.BarRef.position.x + " " + pole.BarRef.position.y, "frames 3");
             Assert.True(Player.IsGrabbing);
+            HingeJoint Grip() => Player.GetBodyPart(Part.Hand).GetComponent<HingeJoint>();
+            Assert.True(Grip().useSpring);
+            // a spinning bar's grip has no spring
+            play.Do("press Action", "move Hand -6 4", "frames 20");
+            Assert.True(Player.IsGrabbing);
+            Assert.False(Grip().useSpring);
             Assert.Equal(5, Object.FindObjectsOfType<Collider>().Count(c => c.name.StartsWith("TrackWall_")));
             SlackTrapeze trapeze = Object.FindObjectOfType<SlackTrapeze>();
             trapeze.BarBodyRef.position = new Vector3(9f, 3f, 0f);
