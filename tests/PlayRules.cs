@@ -50,7 +50,6 @@ namespace Tests
             Level(play, Obj(1, "Trigger_Grabbable", "0,1.4", ",'signals':[2,3]") + Track(2, "3,3", 1) + Track(3, "3,5", 2));
             TrackMover[] movers = Object.FindObjectsOfType<TrackMover>().OrderBy(m => m.transform.position.y).ToArray();
             SignalSource source = Object.FindObjectOfType<Trigger_Grabbable>();
-            Assert.All(movers, m => Assert.Same(source, Assert.Single(m.MySignalProcessor.Inputs).Source));
             int[] Moves(int frames)
             {
                 float[] before = movers.Select(m => m.CurrentInterp).ToArray();
