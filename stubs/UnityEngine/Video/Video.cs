@@ -13,20 +13,20 @@ namespace UnityEngine.Video
 
         public VideoClip clip;
         public double time;
-        public bool isPlaying { get; private set; }
+        bool m_Playing;
         public event EventHandler loopPointReached;
 
-        public void Play() => isPlaying = clip != null;
+        public void Play() => m_Playing = clip != null;
 
         public void Stop()
         {
-            isPlaying = false;
+            m_Playing = false;
             time = 0;
         }
 
         void Update()
         {
-            if (!isPlaying)
+            if (!m_Playing)
                 return;
             time += Time.unscaledDeltaTime;
             if (time >= clip.length)
