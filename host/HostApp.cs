@@ -16,7 +16,7 @@ namespace Host
     public static class HostApp
     {
         static readonly string[] Scenes = { "menus", "game" };
-        static readonly string[] Commands = { "frames", "press", "hold", "release", "axis", "click", "type", "choose", "slide", "move", "turn", "push", "screen", "quit" };
+        public static readonly string[] Commands = { "frames", "press", "hold", "release", "axis", "click", "type", "choose", "slide", "move", "turn", "push", "screen", "quit" };
         static bool s_Registered;
 
         public static void Start()

@@ -8,7 +8,7 @@ namespace Host
     {
         public static void Main()
         {
-            Console.WriteLine("Gymnast host: data folder " + Application.persistentDataPath + " (commands: frames, press, hold, release, axis, click, type, choose, slide, move, turn, push, screen, quit)");
+            Console.WriteLine("Gymnast host: data folder " + Application.persistentDataPath + " (commands: " + string.Join(", ", HostApp.Commands) + ")");
             HostApp.Start();
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

@@ -226,7 +226,6 @@ namespace Tests
             foreach (int pose in new[] { 3, 2, 3, 2 })
                 play.Do(poses[pose]);
             Assert.Contains("to avoid the obstacles.", play.Screen());
-            play.Do(Pose(0, 0, 0, 0, 1));
             play.Do("move Torso 7 -3", "frames 60", "click Next", "frames 5");
             Assert.Contains("Swing back and forth to build speed.", play.Screen());
             Assert.Equal(new Vector3(0f, 0.6f, 0f), At(Part.Pelvis));
