@@ -240,6 +240,8 @@ namespace Host
             mover.CurveOptions = s_Curves;
             mover.SelectedCurve = "Linear";
             mover.movementStyle = style;
+            // after its Track, whose reset moves the bar to the start position again
+            mover.InitializationOrder = 1;
             mover.MovementDuration = 5f;
             mover.PauseDuration = 0.5f;
             Grabbable bar = Bar(prop.transform, "Bar", 0f, 0f, Grabbable.GrabType.HardSpring);

@@ -37,8 +37,8 @@ namespace Tests
         internal static string Obj(int id, string asset, string xy, string more = "") =>
             ",{'assetName':'" + asset + "','assetID':" + id + ",'position':'" + xy + ",0','rotation':'0,0,0,1'" + more + "}";
 
-        internal static string Track(int id, string xy, int behaviour, string asset = "Track") => Obj(id, asset, xy, ",'isCyclical':false,'nodeCount':2,'node0':'0,0,0'," +
-            "'node1':'2,0,0','trackCurve':'Linear','trackMovementDur':4,'trackStartInterp':0,'trackPauseDur':0,'signalBehaviour':" + behaviour);
+        internal static string Track(int id, string xy, int behaviour, string asset = "Track", string start = "0") => Obj(id, asset, xy, ",'isCyclical':false,'nodeCount':2,'node0':'0,0,0'," +
+            "'node1':'2,0,0','trackCurve':'Linear','trackMovementDur':4,'trackStartInterp':" + start + ",'trackPauseDur':0,'signalBehaviour':" + behaviour);
 
         [Fact]
         public void PlayALevel()

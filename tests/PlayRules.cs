@@ -150,11 +150,12 @@ namespace Tests
         {
             using var play = new Play();
             string path = ",'isCyclical':false,'nodeCount':3,'node0':'0,0,0','node1':'1.5,-1.5,0','node2':'0,-3,0'";
-            // a tripwire and a tripwire track, each wired to a track that moves with its signal; a pose matcher wired to a screen
+            // a tripwire and a tripwire track, each wired to a track that moves with its signal; a pose matcher wired to a screen;
+            // over 16 objects that react to the game's state, in an order that sorts the sliding track's mover before its track
             Level(play, Obj(1, "Tripwire", "3,-3", ",'signals':[2]") + Track(2, "3,3", 0) + Obj(3, "TripwireTrack", "-4,0", ",'signals':[4]" + path) +
-                Track(4, "-3,3", 0) + Obj(5, "BambooPole", "6,-2", ",'startAngle':20") + Obj(6, "TrackWall", "-8,0", path) + Obj(7, "SlackTrapeze", "8,4") +
-                Obj(8, "PoseMatcher", "0,3", ",'signals':[9]") + Obj(9, "MessageScreen", "0,6", ",'msgList':['a','b']") +
-                Track(10, "12,0", 0, "SlidingTrack") + Obj(11, "SpinningBar", "-6,4"));
+                Track(10, "12,0", 0, "SlidingTrack", "0.5") + Track(4, "-3,3", 0) + Obj(5, "BambooPole", "6,-2", ",'startAngle':20") + Obj(6, "TrackWall", "-8,0", path) +
+                Obj(7, "SlackTrapeze", "8,4") + Obj(8, "PoseMatcher", "0,3", ",'signals':[9]") + Obj(9, "MessageScreen", "0,6", ",'msgList':['a','b']") +
+                Obj(11, "SpinningBar", "-6,4"));
             TrackMover[] movers = Object.FindObjectsOfType<TrackMover>().Where(m => m.name == "Track").OrderBy(m => m.transform.position.x).ToArray();
             TrackMover sliding = Object.FindObjectsOfType<TrackMover>().Single(m => m.name == "SlidingTrack");
             float[] Moved(string torso)
@@ -181,7 +182,7 @@ namespace Tests
             sliding.TargetBody.position = new Vector3(13.2f, 0.5f, 0f);
             play.Do("frames 2");
             Assert.Equal(new Vector3(13.2f, 0f, 0f), sliding.TargetJoint.connectedAnchor);
-            // a reset while the wire is tripped clears its signal; the sliding bar goes back to the track's start
+            // a reset while the wire is tripped clears its signal; the sliding bar goes back to the track's first node, not its start position
             play.Do("move Torso 4 -3", "frames 3", "press Reset", "frames 3");
             Assert.Equal(0f, Moved("10 10")[1]);
             Assert.Equal((new Vector3(12f, 0f, 0f), new Vector3(12f, 0f, 0f)), (sliding.TargetBody.position, sliding.TargetJoint.connectedAnchor));
