@@ -324,7 +324,7 @@ namespace Host
             if (sel is TMP_Dropdown dd)
                 return "dropdown " + label + ": " + dd.value + " (" + string.Join(", ", dd.options.Select((o, i) => i + " " + o.text)) + ")" + state;
             if (sel is Slider slider)
-                return "slider " + label + ": " + slider.value.ToString(CultureInfo.InvariantCulture) + " [" + slider.minValue + ".." + slider.maxValue + "]" + state;
+                return "slider " + label + ": " + slider.value.ToString(CultureInfo.InvariantCulture) + " [" + slider.minValue.ToString(CultureInfo.InvariantCulture) + ".." + slider.maxValue.ToString(CultureInfo.InvariantCulture) + "]" + state;
             if (sel is Toggle toggle)
                 return "toggle " + label + ": " + (toggle.isOn ? "on" : "off") + state;
             // a button shows the texts and images on it

@@ -208,6 +208,7 @@ namespace Host
                 below = rb;
             }
             Grabbable bar = Bar(prop.transform, "Bar", 0f, 2.1f, Grabbable.GrabType.HardSpring, below);
+            bar.GetComponent<ConfigurableJoint>().connectedAnchor = new Vector3(0f, 0.6f, 0f);
             pole.BarRef = bar.GetComponent<Rigidbody>();
             pole.AngleFactorCurve = Kit.Curve(0f, 0.25f, 1f, 1f);
             return prop;

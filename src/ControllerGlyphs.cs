@@ -25,7 +25,7 @@ public class ControllerGlyphs : ScriptableObject
         }
         foreach(GlyphEntry ge in Glyphs)
         {
-            if(ge.elementID == elementID)
+            if(ge.elementID == elementID && ge.axisRange == range)
             {
                 return ge.sprite;
             }

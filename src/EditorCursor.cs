@@ -223,7 +223,7 @@ public class EditorCursor : IGameStateReactor {
 				
 				if (m_SpecialSelectionActive)
 				{
-					bool isValid = false;
+					bool isValid = m_SpecialSelectionTarget == SpecialSelectionTarget.Any;
 					if (po != null && m_SpecialSelectionTarget == SpecialSelectionTarget.SignalProcessorInput)
 					{
 						var processors = po.GetComponentsInChildren<SignalProcessor>();
@@ -237,7 +237,7 @@ public class EditorCursor : IGameStateReactor {
 							}
 						}
 					}
-					if (!isValid)
+					if (!isValid && m_SpecialSelectionRequireValidSelection)
 					{
 						po = null;
 					}

@@ -143,7 +143,7 @@ public class GameUI : BaseMenu
         if(m_SetFocusAlphaIn > 0f)
         {
             // subtract time
-            m_SetFocusAlphaIn -= Time.fixedDeltaTime;
+            m_SetFocusAlphaIn -= deltaTime;
 
             // when that's expired
             if(m_SetFocusAlphaIn <= 0f)
@@ -313,6 +313,9 @@ public class GameUI : BaseMenu
         ScoreRootRef.SetActive(true);
         ScoreLabel.text = "0";
         LastTrickcalloutLabel.text = "";
+        m_actualScore = 0;
+        m_displayScore = 0f;
+        m_displayScoreVel = 0f;
     }
 
     // add score

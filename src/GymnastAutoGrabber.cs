@@ -93,8 +93,10 @@ public class GymnastAutoGrabber : MonoBehaviour
         GymnastRef.GetCenterOfMassAndVelocity(out com, out comVelocity);
 
         shoulderDist = Mathf.Infinity;
-        Vector3 capStart = GrabbableDetectorRef.transform.TransformPoint(new Vector3(0, 0, GrabbableDetectorRef.height * 0.5f));
-        Vector3 capEnd = GrabbableDetectorRef.transform.TransformPoint(new Vector3(0, 0, GrabbableDetectorRef.height * -0.5f));
+        Vector3 capAxis = Vector3.zero;
+        capAxis[GrabbableDetectorRef.direction] = Mathf.Max(0f, GrabbableDetectorRef.height * 0.5f - GrabbableDetectorRef.radius);
+        Vector3 capStart = GrabbableDetectorRef.transform.TransformPoint(GrabbableDetectorRef.center + capAxis);
+        Vector3 capEnd = GrabbableDetectorRef.transform.TransformPoint(GrabbableDetectorRef.center - capAxis);
         Collider[] cols = Physics.OverlapCapsule(capStart, capEnd, GrabbableDetectorRef.radius, GrabbableDetectionMask.value);
         Debug.DrawLine(capStart, capEnd, Color.yellow);
 

@@ -180,7 +180,7 @@ public class GymnastController : MonoBehaviour
             m_JointsRef.SetTargetAngle(GymnastJoints.JointName.Knee, 0.0f);
 
             // Pull arms
-            float pullArms = m_InputPlayer.GetAxis(m_PullArmsAction);
+            float pullArms = InputOwner.IsOwner(gameObject) ? m_InputPlayer.GetAxis(m_PullArmsAction) : 0.0f;
             float elbowAngle = m_JointsRef.GetTargetAngle(GymnastJoints.JointName.Elbow);
             float shoulderAngle = m_JointsRef.GetTargetAngle(GymnastJoints.JointName.Shoulder);
             float newElbowAngle = elbowAngle + PullArmsMaxAngle * pullArms;
@@ -198,7 +198,7 @@ public class GymnastController : MonoBehaviour
             m_JointsRef.SetTargetAngle(GymnastJoints.JointName.Shoulder, newShoulderAngle);
 
             // pull legs
-            float pullLegs = m_InputPlayer.GetAxis(m_PullLegsAction);
+            float pullLegs = InputOwner.IsOwner(gameObject) ? m_InputPlayer.GetAxis(m_PullLegsAction) : 0.0f;
             float kneeAngle = m_JointsRef.GetTargetAngle(GymnastJoints.JointName.Knee);
             float waistAngle = m_JointsRef.GetTargetAngle(GymnastJoints.JointName.Waist);
             float newKneeAngle = kneeAngle - PullLegsMaxAngle * pullLegs;
@@ -327,7 +327,10 @@ public class GymnastController : MonoBehaviour
     {
         m_FocusTimeLeft = 0.0f;
         m_FocusElapsed  = 0.0f;
-        FocusVolume.weight   = 0.0f;
+        if (FocusVolume != null)
+        {
+            FocusVolume.weight   = 0.0f;
+        }
 
         if (m_FocusLocked)
         {

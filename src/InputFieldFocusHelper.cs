@@ -41,7 +41,7 @@ public class InputFieldFocusHelper : MonoBehaviour
         if(EventSystem.current.currentSelectedGameObject == gameObject && m_Field.isFocused)
         {
             // on submission
-            if(m_InputPlayer.GetButton(m_InputSubmit))
+            if(m_InputPlayer.GetButtonDown(m_InputSubmit))
             {
                 // unfocus
                 m_Field.DeactivateInputField();

@@ -593,7 +593,13 @@ public class ManagerEditor : IGameStateReactor {
                                                      .Replace("\\", "")
                                                      .Replace("/", "")
                                                      .Replace("?", "")
-                                                     .Replace("!", "");
+                                                     .Replace("!", "")
+                                                     .Replace(":", "")
+                                                     .Replace("*", "")
+                                                     .Replace("\"", "")
+                                                     .Replace("<", "")
+                                                     .Replace(">", "")
+                                                     .Replace("|", "");
         var filename = prefix + "_" + levelNameSafe;
 
         var version = 0;
@@ -802,7 +808,7 @@ public class ManagerEditor : IGameStateReactor {
             var signalSource = target.GetComponentInChildren<SignalSource>();
             if (signalSource == null) { continue; }
 
-            var sigProc = SignalProcessor.FindInputProcessor(obj, sigSrc);
+            var sigProc = SignalProcessor.FindInputProcessor(obj, signalSource);
 
             if (sigProc != null) {
                 var connections = signalSource.GetConnectedProcessors();

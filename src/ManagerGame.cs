@@ -275,6 +275,9 @@ public class ManagerGame : IGameStateReactor {
                 retryPromptPending = true;
             }
         }
+        else {
+            m_GymnastAirTime = 0f;
+        }
         if (m_Gymnast.IsKOed) {
             retryPromptPending = true;
         }
@@ -435,7 +438,7 @@ public class ManagerGame : IGameStateReactor {
         }
         m_PendingCollectedItems.Clear(); // no collections for KOs
 
-        if (LevelData.Instance.levelType == LevelData.LevelType.Arena) {
+        if (!m_LevelWon && LevelData.Instance.levelType == LevelData.LevelType.Arena) {
             LevelWon();
         }
     }

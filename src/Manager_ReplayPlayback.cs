@@ -249,7 +249,7 @@ public class Manager_ReplayPlayback : IGameStateReactor
 		var framerate = 30;
 		var frameTime = 1f / (float)framerate;
 
-		ReplayRef.SetPlaybackTime(0, true);
+		ReplayRef.SetPlaybackTime(m_ExportStart * ReplayRef.DurationInSeconds, true);
 		
 		yield return null;
 		yield return null;

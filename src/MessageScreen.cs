@@ -7,7 +7,7 @@ public class MessageScreen : BasicProp {
     public string[] MessageList;
     public bool AutoAdvance = true;
 
-    private int m_MsgIdx;
+    private int m_MsgIdx = -1;
     private static string sPropMsgList = "msgList";
 
     public void ShowMessage(string msgStr, bool preTranslated = false) {
@@ -34,7 +34,7 @@ public class MessageScreen : BasicProp {
     }
 
     public void ResetNow() {
-        m_MsgIdx = 0;
+        m_MsgIdx = -1;
         this.TextRef.text = "";
     }
 

@@ -99,7 +99,7 @@ public class PoseMatcher : PlaceableObject
 
                     float poseVal = m_Pose.GetAngleForJoint(testJoint);
 
-                    float jointDifference = Mathf.Abs(liveVal - poseVal);
+                    float jointDifference = Mathf.Abs(Mathf.DeltaAngle(liveVal, poseVal));
                     if (jointDifference < jointSlop) {
                         jointDifference = 0;
                     }
@@ -134,7 +134,8 @@ public class PoseMatcher : PlaceableObject
                         OnPoseMatched(m_PoseIndex);
                     }
 
-                    //move onto the next pose
+                    //move onto the next pose; the last one is matched once
+                    enabled = m_PoseIndex < PoseSequence.Length - 1;
                     _movePose();
                     m_MatchTimer = MatchTimeDuration;
                 }

@@ -70,6 +70,7 @@ public class ReplayManager : MonoBehaviour
 		m_State = RecState.Recording;
 		m_LastKeyPos = 0;
 		m_KeyframeCount = 0;
+		m_DidSendEvent = false;
 
 		foreach (var rd in m_Recordables)
 		{
@@ -98,6 +99,7 @@ public class ReplayManager : MonoBehaviour
 		m_Paused = false;
 		m_PlaybackSpeed = 1f;
 		m_PlayheadFrame = 0f;
+		m_DidSendEvent = false;
 		
 		foreach (var rd in m_Recordables)
 		{
@@ -237,6 +239,10 @@ public class ReplayManager : MonoBehaviour
 
 	private void _interpObjects()
 	{
+		if (m_KeyframeCount == 0)
+		{
+			return;
+		}
 		var frameA = _findFirstFrame() + (int) m_PlayheadFrame;
 		var frameB = frameA + 1;
 		

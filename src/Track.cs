@@ -459,7 +459,7 @@ public class Track : IGameStateReactor, IPropSerializer,
             GameObject obj = new GameObject(nodeName);
             obj.transform.SetParent(m_Path.transform, false);
             obj.transform.localPosition = newz;
-            if (isEdit)
+            if (isEdit && (ManipulateFirstPoint || i > 0))
             {
                 _addEditorCollider(obj.transform, true);
             }

@@ -189,7 +189,7 @@ public class TrackMover : IGameStateReactor, IObjectSettingsTarget, IPropSeriali
             Debug.DrawLine(target - new Vector3(0.05f, 0f, 0), target + new Vector3(0.05f, 0f, 0f), Color.red);
 
             // Evaluate back onto curve
-            m_Track.Interpolate(alongTrack);
+            target = m_Track.Interpolate(alongTrack);
 
             // Debug draw
             Debug.DrawLine(target - new Vector3(0, 0.05f, 0), target + new Vector3(0, 0.05f, 0), Color.blue);

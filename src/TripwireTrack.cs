@@ -118,7 +118,7 @@ public class TripwireTrack : IGameStateReactor
     {
         get
         {
-            return (float)m_CurrentNode / (m_Nodes.Count - 1);
+            return (float)m_CurrentNode / m_Nodes.Count;
         }
     }
 

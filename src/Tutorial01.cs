@@ -68,6 +68,7 @@ public class Tutorial01 : BasicProp
     void _stopSequence()
     {
         m_Step = TutorialStep.Intro;
+        m_Timer = 0f;
     }
     void Update()
     {

@@ -105,7 +105,7 @@ public class Tutorial02 : BasicProp
             idealAimVector.Normalize();
             humanAimVector.Normalize();
             float dot = Vector3.Dot(idealAimVector, humanAimVector);
-            m_SigSrc.SignalOn = Mathf.Abs(dot) > AimDotThreshold;
+            m_SigSrc.SignalOn = dot > AimDotThreshold;
             
             //update gadget:
             m_AimGadget.UpdateAim(barPos, handBasePos, handTipPos, m_SigSrc.SignalOn);

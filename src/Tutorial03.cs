@@ -142,6 +142,11 @@ public class Tutorial03 : BasicProp
     }
     void _stopSequence()
     {
+        if (m_IntroMessage != null)
+        {
+            StopCoroutine(m_IntroMessage);
+            m_IntroMessage = null;
+        }
         IntroCameraRef.enabled = false;
         m_Step = TutorialStep.None;
     }

@@ -108,7 +108,7 @@ public class VisualWire : IGameStateReactor
                 Vector3 bezP0 = i == 0 ? p0 : sag;
                 Vector3 bezP0c = i == 0 ? (p0dir * slopeMag * 0.5f * EndHandleFactor) : (slope * slopeMag * 0.5f * SagHandleFactor);
                 Vector3 bezP1 = i == 0 ? sag : p1;
-                Vector3 bezP1c = i == 0 ? (slope * slopeMag * 0.5f * SagHandleFactor) : (p1dir * 0.5f * EndHandleFactor);
+                Vector3 bezP1c = i == 0 ? (slope * slopeMag * 0.5f * SagHandleFactor) : (p1dir * slopeMag * 0.5f * EndHandleFactor);
 
                 Vector3 bezC0a = bezP0 + bezP0c;
                 Vector3 bezC0b = bezP1 - bezP1c;

@@ -89,7 +89,7 @@ namespace Tests
             Assert.Equal(new Vector3(2f, 0f, 0f), UnityEngine.Object.FindObjectOfType<Grabbable>().transform.position);
             play.Do("press Menu", "click Edit", "frames 3");
             Assert.Equal("BasicBar 2,0 0", Props());
-            play.Do("press EditorMenu", "click Data", "type LevelName My Level", "choose MedalSeconds 45", "type MedalPoints 250", "click Save");
+            play.Do("press EditorMenu", "click Data", "type LevelName My Level:", "choose MedalSeconds 45", "type MedalPoints 250", "click Save");
             string file = Assert.Single(play.Files("Levels"));
             Assert.EndsWith("_My-Level0.lvl", file);
             string saved = File.ReadAllText(file);
@@ -97,14 +97,14 @@ namespace Tests
             Assert.Equal("", Props());
             play.Do("click Data", "click Load", "click LevelFile");
             Assert.Equal("BasicBar 2,0 0", Props());
-            Assert.Equal(("My Level", 45f, 250), (LevelData.Instance.levelName, LevelData.Instance.timeMedal, LevelData.Instance.scoreMedal));
+            Assert.Equal(("My Level:", 45f, 250), (LevelData.Instance.levelName, LevelData.Instance.timeMedal, LevelData.Instance.scoreMedal));
             // saved as a second file, which later saves and Delete then go to; the first stays as it was
             play.Do("press EditorMenu", "click Data", "click SaveAs", "click Data", "click Load");
             Assert.Contains("button LevelFile#2", play.Screen());
             string copy = Assert.Single(play.Files("Levels"), f => f != file);
             Assert.Equal(saved, File.ReadAllText(copy));
             play.Do("press UICancel", "press EditorMenu", "click Data", "choose LevelType 1", "slide ArenaLength 2", "type ArenaTopScore 5000", "type ArenaBotScore 20", "click Save");
-            Assert.EndsWith("\"settings\":{\"levelName\":\"My Level\",\"arenaTime\":90,\"arenaTopScore\":5000,\"arenaBottomScore\":20,\"levelType\":1}}",
+            Assert.EndsWith("\"settings\":{\"levelName\":\"My Level:\",\"arenaTime\":90,\"arenaTopScore\":5000,\"arenaBottomScore\":20,\"levelType\":1}}",
                 File.ReadAllText(copy));
             Assert.Equal(saved, File.ReadAllText(file));
             play.Do("click Delete", "click OK");

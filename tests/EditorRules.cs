@@ -30,6 +30,11 @@ namespace Tests
             // a type given wins over the goal's guess
             editor.LoadLevelData("{\"objects\":[" + Bar + "],\"settings\":{\"winTarget\":0,\"levelType\":2}}");
             Assert.Equal(LevelData.LevelType.FreePlay, level.levelType);
+
+            // a file from before there were settings: an arena too
+            editor.LoadLevelData("{\"objects\":[" + Bar + "]}");
+            play.Do("frames 1");
+            Assert.Equal((LevelData.LevelType.Arena, "BasicBar 1,2 0"), (level.levelType, Props()));
             Assert.Equal("", play.Errors);
         }
 
@@ -37,13 +42,14 @@ namespace Tests
         public void SavedLevelLoadsBackTheSame()
         {
             using var play = new Play();
-            // a turned, looping checkpoint track with its settings, and the goal, a grab trigger wired to it
+            // a turned, looping checkpoint track with its settings, and the goal, a grab trigger wired to it; the ids count the
+            // editor's own track nodes, which the track's first node, fixed to the track, is not
             const string level = "{\"objects\":[{\"assetName\":\"GymnastStartPos\",\"assetID\":0,\"position\":\"-1,0,0\",\"rotation\":\"0,0,0,1\"}," +
                 "{\"assetName\":\"Track\",\"assetID\":1,\"position\":\"2,0,0\",\"rotation\":\"0,0,0.5,0.8660254\",\"isCheckpoint\":1,\"isCyclical\":true," +
                 "\"nodeCount\":3,\"node0\":\"0,0,0\",\"node1\":\"3,0,0\",\"node2\":\"3,2,0\",\"trackCurve\":\"EaseInOut\",\"trackMovementDur\":7," +
                 "\"trackStartInterp\":0.5,\"trackPauseDur\":2,\"signalBehaviour\":2}," +
-                "{\"assetName\":\"Trigger_Grabbable\",\"assetID\":6,\"position\":\"2,2.5,0\",\"rotation\":\"0,0,0,1\",\"signals\":[1]}]," +
-                "\"settings\":{\"levelName\":\"Round\",\"winTarget\":6,\"levelType\":0,\"timeMedal\":45,\"scoreMedal\":250}}";
+                "{\"assetName\":\"Trigger_Grabbable\",\"assetID\":5,\"position\":\"2,2.5,0\",\"rotation\":\"0,0,0,1\",\"signals\":[1]}]," +
+                "\"settings\":{\"levelName\":\"Round\",\"winTarget\":5,\"levelType\":0,\"timeMedal\":45,\"scoreMedal\":250}}";
             Directory.CreateDirectory(Path.Combine(play.DataDir, "Levels"));
             string file = Path.Combine(play.DataDir, "Levels", "round.lvl");
             File.WriteAllText(file, level);
@@ -124,6 +130,13 @@ namespace Tests
             play.Do("press EditorUndo");
             trigger = Object.FindObjectOfType<Trigger_Grabbable>();
             Assert.Equal("Track", Assert.Single(trigger.GetConnectedProcessors()).GetComponentInParent<PlaceableObject>().AssetName);
+
+            // a selection of any prop takes one that has no input
+            PlaceableObject picked = null;
+            Object.FindObjectOfType<ManagerEditor>().MainCursorRef.StartSpecialSelection(EditorCursor.SpecialSelectionTarget.Any, true, true, null, p => picked = p);
+            play.Do(Go(4, 2));
+            play.Do("press Select");
+            Assert.Equal(trigger, picked.GetComponent<Trigger_Grabbable>());
             Assert.Equal("", play.Errors);
         }
 

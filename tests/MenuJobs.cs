@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +23,14 @@ namespace Tests
             using var play = new Play();
             play.Do("click New", "type NameInput", "click OK");
             Assert.Empty(play.Files("SaveData"));
+            // a submit press ends the name's editing; held on as it starts the editing again, it does not end it once more
+            var name = GameObject.Find("NameInput").GetComponent<TMPro.TMP_InputField>();
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(name.gameObject);
+            play.Do("hold UISubmit", "frames 1");
+            Assert.False(name.isFocused);
+            name.ActivateInputField();
+            play.Do("frames 2", "release UISubmit");
+            Assert.True(name.isFocused);
             play.Do("type NameInput Alice", "click OK", "click Rename", "type NameInput Bob", "click OK");
             string file = Assert.Single(play.Files("SaveData"));
             Assert.Equal("Bob", PlayerSave.Deserialize(Path.GetFileNameWithoutExtension(file)).PlayerName);
@@ -120,6 +129,10 @@ namespace Tests
             Assert.Equal("Press <sprite name=\"glyph_button_y\"> to retry, <sprite name=\"glyph_start\"> for the menu",
                 GameUI.Instance.RetryPromptLabelRef.text);
             Assert.Equal("[IMG MISSING]", InputGlyphHelper.Instance.GetGlyphStringForUI("NoSuchAction"));
+            // a glyph for one half of the stick's axis is not the whole axis's
+            ControllerGlyphs glyphs = InputGlyphHelper.Instance.controllerGlyphs;
+            glyphs.Glyphs = new[] { new ControllerGlyphs.GlyphEntry { elementID = 0, axisRange = Rewired.AxisRange.Negative, sprite = new Sprite { name = "glyph_left" } } }.Concat(glyphs.Glyphs).ToArray();
+            Assert.Equal("<sprite name=\"glyph_left_stick_x\">", InputGlyphHelper.Instance.GetGlyphStringForUI("LegsHorizontal"));
         }
     }
 }

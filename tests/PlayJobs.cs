@@ -74,6 +74,9 @@ namespace Tests
             PlayerSave.Deserialize("ann").GetLevelData("challenge_01", out int count, out float time, out int score, out bool chalk);
             Assert.Equal((1, 0, false), (count, score, chalk));
             Assert.Contains("text Time: \"" + TimeFormatter.FormatSeconds(time) + "\"", screen);
+            // the menu has the input: pulling bends no elbow
+            play.Do("hold PullArms", "frames 2", "release PullArms");
+            Assert.Equal(0f, Player.GetComponent<GymnastJoints>().GetTargetAngle(GymnastJoints.JointName.Elbow));
             // won again after a retry: counted once more
             play.Do("click Retry", "press Action", "move Hand 3.5 1.4", "frames 20");
             PlayerSave.Deserialize("ann").GetLevelData("challenge_01", out count, out _, out _, out _);

@@ -43,6 +43,19 @@ namespace Tests
         }
 
         [Fact]
+        public void RetryPromptAfterFiveSecondsInOneFlight()
+        {
+            using var play = new Play();
+            Level(play, Obj(1, "BasicBar", "0,1.4") + Obj(2, "BasicBar", "3,1.4"));
+            // four seconds in the air, a grab, then three more: no prompt until this flight's own five
+            play.Do("press Action", "move Hand 0 -3", "frames 300", "move Hand 3 1.4", "frames 2", "press Action", "move Hand 0 -3", "frames 225");
+            Assert.False(GameUI.Instance.RetryPromptShowing);
+            play.Do("frames 300");
+            Assert.True(GameUI.Instance.RetryPromptShowing);
+            Assert.Equal("", play.Errors);
+        }
+
+        [Fact]
         public void SignalWiring()
         {
             using var play = new Play();
@@ -164,13 +177,13 @@ namespace Tests
                 play.Do("move Torso " + torso, "frames 3", "move Torso 10 10", "frames 3");
                 return movers.Select((m, i) => m.CurrentInterp - before[i]).ToArray();
             }
-            // standing still matches no pose; the pose (arms down) held for its time sends the screen its message
+            // standing still matches no pose; the pose (arms down, here just past straight down) held for its time sends the screen its first message
             MessageScreen screen = Object.FindObjectOfType<MessageScreen>();
             string shown = screen.TextRef.text;
             play.Do("frames 300");
             Assert.Equal(shown, screen.TextRef.text);
-            play.Do(Pose(160, 160, 0, 0, 300));
-            Assert.Equal("b", screen.TextRef.text);
+            play.Do(Pose(-175, -175, 0, 0, 300));
+            Assert.Equal("a", screen.TextRef.text);
             Assert.Equal(new[] { 0f, 0f }, Moved("10 10"));
             float[] tripped = Moved("4 -3");
             Assert.True(tripped[0] == 0f && tripped[1] > 0f);
@@ -189,6 +202,9 @@ namespace Tests
 
             BambooPole pole = Object.FindObjectOfType<BambooPole>();
             Assert.Equal(37.5f, pole.Sections[3].body.transform.eulerAngles.z, 1);
+            // the bar's joint holds it where it stands, above the pole's tip
+            Vector3 held = pole.Sections[3].body.transform.TransformPoint(pole.BarRef.GetComponent<ConfigurableJoint>().connectedAnchor) - pole.BarRef.position;
+            Assert.True(held.magnitude < 0.001f);
             play.Do("move Hand " + pole.BarRef.position.x + " " + pole.BarRef.position.y, "frames 3");
             Assert.True(Player.IsGrabbing);
             HingeJoint Grip() => Player.GetBodyPart(Part.Hand).GetComponent<HingeJoint>();
