@@ -86,7 +86,7 @@ namespace Host
             prop.EditorColliders = new Collider[] { Kit.Box(prop.gameObject, x, y, 1f) };
         }
 
-        // A grabbable bar body: along z, held to the world (or to connectTo) by a joint.
+        // A grabbable bar body: along z, held to the world (or to connectTo, where it stands) by a joint.
         static Grabbable Bar(Transform parent, string name, float x, float y, Grabbable.GrabType grab, Rigidbody connectTo = null)
         {
             GameObject go = Kit.Node(name, parent, x, y);
@@ -94,6 +94,8 @@ namespace Host
             ConfigurableJoint joint = go.AddComponent<ConfigurableJoint>();
             joint.autoConfigureConnectedAnchor = false;
             joint.connectedBody = connectTo;
+            if (connectTo != null)
+                joint.connectedAnchor = connectTo.transform.InverseTransformPoint(go.transform.position);
             joint.xMotion = joint.yMotion = joint.zMotion = ConfigurableJointMotion.Limited;
             joint.linearLimit = new SoftJointLimit { limit = 0.05f };
             Kit.Capsule(go, 0.05f, 2f, 2);
@@ -208,7 +210,6 @@ namespace Host
                 below = rb;
             }
             Grabbable bar = Bar(prop.transform, "Bar", 0f, 2.1f, Grabbable.GrabType.HardSpring, below);
-            bar.GetComponent<ConfigurableJoint>().connectedAnchor = new Vector3(0f, 0.6f, 0f);
             pole.BarRef = bar.GetComponent<Rigidbody>();
             pole.AngleFactorCurve = Kit.Curve(0f, 0.25f, 1f, 1f);
             return prop;
