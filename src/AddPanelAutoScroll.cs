@@ -27,10 +27,10 @@ public class AddPanelAutoScroll : MonoBehaviour
         AddItemSection selSection = selectedObj.GetComponentInParent<AddItemSection>();
         if(selSection != null)
         {
-            RectTransform magicRT = selSection.GetComponent<RectTransform>();
-            //actually we'd better just use the magicRT height to calculate the normalized position:
-            float applicableHeight = ContentRef.rect.height - magicRT.rect.height;
-            float normalizedPos = -magicRT.anchoredPosition.y / applicableHeight;
+            RectTransform sectionRT = selSection.GetComponent<RectTransform>();
+            //actually we'd better just use the sectionRT height to calculate the normalized position:
+            float applicableHeight = ContentRef.rect.height - sectionRT.rect.height;
+            float normalizedPos = -sectionRT.anchoredPosition.y / applicableHeight;
             float posval = ScrollRectRef.verticalNormalizedPosition;
             
             WelleniaMath.calcDampedSimpleHarmonicMotion(ref posval, ref m_Vel, 1f - normalizedPos, Time.deltaTime, ScrollSpringFrequency, ScrollSpringDamping);

@@ -82,10 +82,10 @@ public class DropdownAutoScroll : MonoBehaviour
             float normalizedVerticalPos = normalizedYTopEdgeOfObject / normalizedScrollableHeight;
 
             // current scroll position
-            float a = scrollRect.verticalNormalizedPosition;
+            float scrollPos = scrollRect.verticalNormalizedPosition;
 
             // apply a spring motion to the scroll
-            WelleniaMath.calcDampedSimpleHarmonicMotion(ref a,
+            WelleniaMath.calcDampedSimpleHarmonicMotion(ref scrollPos,
                 ref m_Vel,
                 normalizedVerticalPos,
                 Time.deltaTime,
@@ -93,7 +93,7 @@ public class DropdownAutoScroll : MonoBehaviour
                 ScrollSpringDamping);
 
             // assign new scroll position
-            scrollRect.verticalNormalizedPosition = a;
+            scrollRect.verticalNormalizedPosition = scrollPos;
         }
     }
 }

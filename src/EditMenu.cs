@@ -417,11 +417,10 @@ public class EditMenu : BaseMenu {
 				lastSelectedProp = addButton;
 			}
 			
-			var addedProps = addButton;
 			addButton.GetComponent<Button>().onClick.AddListener(delegate {
-				m_LastSelectedProp = addedProps.propName;
+				m_LastSelectedProp = addButton.propName;
 				if(m_addCallback != null) {
-					m_addCallback(addedProps.propName);
+					m_addCallback(addButton.propName);
 				}
 			});
 		}

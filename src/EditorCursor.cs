@@ -212,7 +212,7 @@ public class EditorCursor : IGameStateReactor {
 		{
 			UnityEngine.Collider[] colliders = UnityEngine.Physics.OverlapSphere(transform.position, GrabRadius);
 			m_PendingObj = null;
-			float closestDistSqr = UnityEngine.Mathf.Infinity;
+			float closestDist = UnityEngine.Mathf.Infinity;
 			foreach (var col in colliders)
 			{
 				PlaceableObject po = col.GetComponent<PlaceableObject>();
@@ -246,9 +246,9 @@ public class EditorCursor : IGameStateReactor {
 				if (po != null && po.CanBeManipulatedInEditor)
 				{
 					float dist = UnityEngine.Vector3.Distance(po.transform.position, transform.position);
-					if (dist < closestDistSqr)
+					if (dist < closestDist)
 					{
-						closestDistSqr = dist;
+						closestDist = dist;
 						m_PendingObj = po;
 					}
 				}
@@ -380,12 +380,12 @@ public class EditorCursor : IGameStateReactor {
 		var rends = obj.GetComponentsInChildren<UnityEngine.MeshRenderer>();
 		foreach (var rend in rends)
 		{
-			Outline newOutline = rend.gameObject.AddComponent<Outline>();
+			rend.gameObject.AddComponent<Outline>();
 		}
 		var skinnedRends = obj.GetComponentsInChildren<UnityEngine.SkinnedMeshRenderer>();
 		foreach (var rend in skinnedRends)
 		{
-			Outline newOutline = rend.gameObject.AddComponent<Outline>();
+			rend.gameObject.AddComponent<Outline>();
 		}
 	}
 	

@@ -15,7 +15,7 @@ public class GameSettings : MonoBehaviour
 	{
 		get
 		{
-			var settingInt = (ControlSetting)PlayerPrefs.GetInt(s_SettingControls, (int)s_SettingControlsDefault);
+			var settingInt = PlayerPrefs.GetInt(s_SettingControls, (int)s_SettingControlsDefault);
 			return (ControlSetting)settingInt;
 		}
 		set
@@ -43,7 +43,7 @@ public class GameSettings : MonoBehaviour
 	{
 		get
 		{
-			var settingInt = (GameSpeed)PlayerPrefs.GetInt(s_SettingGameSpeed, (int)s_GameSpeedDefault);
+			var settingInt = PlayerPrefs.GetInt(s_SettingGameSpeed, (int)s_GameSpeedDefault);
 			return (GameSpeed) settingInt;
 		}
 		set
@@ -78,7 +78,7 @@ public class GameSettings : MonoBehaviour
 	{
 		get
 		{
-			var settingInt = (FocusFactor)PlayerPrefs.GetInt(s_SettingFocusFactor, (int)s_FocusFactorDefault);
+			var settingInt = PlayerPrefs.GetInt(s_SettingFocusFactor, (int)s_FocusFactorDefault);
 			return (FocusFactor) settingInt;
 		}
 		set
@@ -114,7 +114,7 @@ public class GameSettings : MonoBehaviour
 	{
 		get
 		{
-			var settingInt = (GrabAssist)PlayerPrefs.GetInt(s_SettingGrabAssist, (int)s_GrabAssistDefault);
+			var settingInt = PlayerPrefs.GetInt(s_SettingGrabAssist, (int)s_GrabAssistDefault);
 			return (GrabAssist) settingInt;
 		}
 		set

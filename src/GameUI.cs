@@ -155,10 +155,9 @@ public class GameUI : BaseMenu
         // update display score
         if(Mathf.RoundToInt(m_displayScore) != m_actualScore)
         {
-            float t0 = (float)m_actualScore;
             WelleniaMath.calcDampedSimpleHarmonicMotion(ref m_displayScore,
                 ref m_displayScoreVel,
-                t0,
+                m_actualScore,
                 Time.deltaTime,
                 ScoreIncrementSpringFrequency,
                 ScoreIncrementSpringDamping);

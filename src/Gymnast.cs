@@ -686,8 +686,7 @@ public class Gymnast : MonoBehaviour
                 return false;
             }
 
-            float releaseTime = m_BarReleaseTime;
-            return m_CollisionLog[m_CollisionLogSize - 1].impactTime > releaseTime;
+            return m_CollisionLog[m_CollisionLogSize - 1].impactTime > m_BarReleaseTime;
         }
     }
 
@@ -744,7 +743,7 @@ public class Gymnast : MonoBehaviour
 
     private void _setJointsSpringFactor(float factor)
     {
-        for (int i = 0; i < 9; ++i)
+        for (int i = 0; i < (int)GymnastJoints.JointName.SIZE; ++i)
         {
             m_Joints.SetSpringFactor((GymnastJoints.JointName)i, factor);
         }

@@ -114,10 +114,10 @@ public class GymnastAutoGrabber : MonoBehaviour
                 if (Vector3.Dot(comVelocity, normal) > 0)
                 {
                     // closest to the grab detector capsule?
-                    float weight = Vector3.Distance(col.transform.position, GrabbableDetectorRef.transform.position);
-                    if (weight < closestDist)
+                    float detectorDist = Vector3.Distance(col.transform.position, GrabbableDetectorRef.transform.position);
+                    if (detectorDist < closestDist)
                     {
-                        closestDist = weight;
+                        closestDist = detectorDist;
                         targetGrabbable = g;
                         shoulderDist = Vector3.Distance(col.transform.position, ShoulderProxy.position);
                     }

@@ -254,8 +254,8 @@ public class LandingMat : PlaceableObject, ILevelWinTarget {
 
   private Vector3 calcBlockPos(int sectionID, bool top) {
     float xOffset = SectionCount / -2.0f + sectionID + 0.5f;
-    float zOffset = top ? 0.25f : -0.25f;
-    return new Vector3(xOffset * BlockSize.x, zOffset * MatHeight, 0);
+    float yOffset = top ? 0.25f : -0.25f;
+    return new Vector3(xOffset * BlockSize.x, yOffset * MatHeight, 0);
   }
 
   private Vector3 _getBlockSize() {

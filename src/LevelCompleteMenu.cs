@@ -140,9 +140,7 @@ public class LevelCompleteMenu : BaseMenu
     // helper: generate score between [x,x)
     int _generateScore(int minScore, int maxScore)
     {
-        float t = (float)minScore;
-        float a = (float)maxScore;
-        return (int)Mathf.Lerp(t,a, Random.value);
+        return (int)Mathf.Lerp(minScore, maxScore, Random.value);
     }
 
     // visualize challenge results

@@ -179,13 +179,13 @@ public class LevelSelect : BaseMenu
 
             // get medal levels
             string levelName;
-            LevelData.LevelType medalType;
-            int medalTime;
-            int medalScore;
-            LevelSerializer.GetArenaData(SelectedLevel.levelSet.ArenaLevel.level.text, out levelName, out medalType, out medalTime, out medalScore);
+            LevelData.LevelType levelType;
+            int topScore;
+            int botScore;
+            LevelSerializer.GetArenaData(SelectedLevel.levelSet.ArenaLevel.level.text, out levelName, out levelType, out topScore, out botScore);
 
             // get our place
-            int place = LevelData.CalculatePlayerPlaceForArena(score, medalTime, medalScore, 8);
+            int place = LevelData.CalculatePlayerPlaceForArena(score, topScore, botScore, 8);
 
             // write it
             ArenaLevelNameLabel.text = LocManager.Instance.Translate("level_" + SelectedLevel.levelSet.ArenaLevel.level.name);

@@ -99,7 +99,7 @@ public static class LevelSerializer
         ICheckpointTarget ct = obj.GetComponent<ICheckpointTarget>();
         if (ct != null && ct.IsCheckpoint())
         {
-            dict[sIsCheckpoint] = (int)1;
+            dict[sIsCheckpoint] = 1;
         }
         // it's not necessary to put false values into the file, default to off.
     }

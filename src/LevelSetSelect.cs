@@ -79,13 +79,13 @@ public class LevelSetSelect : BaseMenu
 
                 // get medal levels
                 string levelName;
-                LevelData.LevelType medalType;
-                int medalTime;
-                int medalScore;
-                LevelSerializer.GetArenaData(entry.LevelSetData.ArenaLevel.level.text, out levelName, out medalType, out medalTime, out medalScore);
+                LevelData.LevelType levelType;
+                int topScore;
+                int botScore;
+                LevelSerializer.GetArenaData(entry.LevelSetData.ArenaLevel.level.text, out levelName, out levelType, out topScore, out botScore);
 
                 // see what we get
-                int medalCount = LevelData.CalculateMedalsForArena(LevelData.CalculatePlayerPlaceForArena(score, medalTime, medalScore, 8) + 1);
+                int medalCount = LevelData.CalculateMedalsForArena(LevelData.CalculatePlayerPlaceForArena(score, topScore, botScore, 8) + 1);
                 localMedalCount += medalCount;
             }
 

@@ -42,8 +42,7 @@ public class MessageScreen : BasicProp {
         base.GetSerializeProperties(props);
 
         if (this.MessageList != null) {
-            List<string> str = new List<string>(this.MessageList);
-            props[sPropMsgList] = str;
+            props[sPropMsgList] = new List<string>(this.MessageList);
         }
     }
 

@@ -2,9 +2,9 @@ using UnityEngine;
 
 public class MessageScreenProp : SignalProcessor {
     public override void ReceiveMessage(int msgInt) {
-        base.GetComponent<MessageScreen>().ShowMessage(msgInt);
+        GetComponent<MessageScreen>().ShowMessage(msgInt);
     }
     public override void ReceiveMessage(string msgStr) {
-        base.GetComponent<MessageScreen>().ShowMessage(msgStr);
+        GetComponent<MessageScreen>().ShowMessage(msgStr);
     }
 }

@@ -138,7 +138,7 @@ public class PlayerSave
 
     static public PlayerSave Deserialize(string filenameWithoutExtension)
     {
-        PlayerSave obj = new PlayerSave();
+        PlayerSave save = new PlayerSave();
 
         _checkDir();
 
@@ -146,17 +146,17 @@ public class PlayerSave
         if (!File.Exists(path))
         {
             Debug.LogError("player save file not found: " + path);
-            return obj;
+            return save;
         }
 
-        obj.Filename = filenameWithoutExtension;
+        save.Filename = filenameWithoutExtension;
 
         string json = File.ReadAllText(path);
         var saveData = Json.Deserialize(json) as Dictionary<string, object>;
 
         if (saveData.ContainsKey(sPlayerName))
         {
-            obj.PlayerName = saveData[sPlayerName] as string;
+            save.PlayerName = saveData[sPlayerName] as string;
         }
 
          // level data:
@@ -175,25 +175,25 @@ public class PlayerSave
                 ld.gotCollectibles = (bool)entry[sEntryCollectedItems];
             }
 
-            obj.m_LevelData[kvp.Key] = ld;
+            save.m_LevelData[kvp.Key] = ld;
         }
 
         if (saveData.ContainsKey(sUnlockedSets))
         {
             var jsonLevelSets = saveData[sUnlockedSets] as List<object>;
 
-            obj.m_UnlockedLevelSets.Clear();
+            save.m_UnlockedLevelSets.Clear();
             foreach (object levelSet in jsonLevelSets)
             {
                 string setName = levelSet as string;
                 if (setName != null)
                 {
-                    obj.m_UnlockedLevelSets.Add(setName);   
+                    save.m_UnlockedLevelSets.Add(setName);   
                 }
             }
         }
 
-        return obj;
+        return save;
     }
 
     static public void CheckDirExists()

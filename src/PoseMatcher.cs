@@ -83,7 +83,7 @@ public class PoseMatcher : PlaceableObject
         if (m_LiveRef != null && m_Pose != null) {
             float totalDifferenceFromPose = 0;
 
-            for (int i = 0; i < 9; i++) {
+            for (int i = 0; i < (int)GymnastJoints.JointName.SIZE; i++) {
                 GymnastJoints.JointName testJoint = (GymnastJoints.JointName)i;
 
                 VisualJointRef jointRef = _findJointRef(testJoint);
@@ -113,9 +113,9 @@ public class PoseMatcher : PlaceableObject
             }
 
             //if joints are "close enough", give some "slop" to the total
-            float greenPossible = jointGreenRange * 9; // total error allowed across all joints to count as green
-            float pcOff = 1 - Mathf.Clamp01(Mathf.InverseLerp(greenPossible, greenPossible * 5, totalDifferenceFromPose)); //1 when green, 0 when they are WAYYYYY off
-            PercentLabelRef.text = LocManager.Instance.FormatTranslation("pose_match_percent", pcOff);
+            float greenPossible = jointGreenRange * (int)GymnastJoints.JointName.SIZE; // total error allowed across all joints to count as green
+            float matchPercent = 1 - Mathf.Clamp01(Mathf.InverseLerp(greenPossible, greenPossible * 5, totalDifferenceFromPose)); //1 when green, 0 when they are WAYYYYY off
+            PercentLabelRef.text = LocManager.Instance.FormatTranslation("pose_match_percent", matchPercent);
 
             //only count down if we are close enough
             if (totalDifferenceFromPose <= greenPossible) {

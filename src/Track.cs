@@ -454,11 +454,11 @@ public class Track : IGameStateReactor, IPropSerializer,
         for (int i = 0; i < nodeCount; i++)
         {
             string nodeName = String.Format(Track.sNodeBase, i);
-            Vector3 newz = LevelSerializer.DeserializeVector3(props[nodeName] as string);
+            Vector3 nodePos = LevelSerializer.DeserializeVector3(props[nodeName] as string);
 
             GameObject obj = new GameObject(nodeName);
             obj.transform.SetParent(m_Path.transform, false);
-            obj.transform.localPosition = newz;
+            obj.transform.localPosition = nodePos;
             if (isEdit && (ManipulateFirstPoint || i > 0))
             {
                 _addEditorCollider(obj.transform, true);

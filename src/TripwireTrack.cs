@@ -49,18 +49,18 @@ public class TripwireTrack : IGameStateReactor
     {
         if (isTripped)
         {
-            int num = -1;
+            int trippedIndex = -1;
             for (int i = 0; i < m_Nodes.Count; i++)
             {
                 if (m_Nodes[i].tripwire == wire)
                 {
-                    num = i;
+                    trippedIndex = i;
                     break;
                 }
             }
-            if (num >= 0)
+            if (trippedIndex >= 0)
             {
-                if (num == m_CurrentNode)
+                if (trippedIndex == m_CurrentNode)
                 {
                     m_CurrentNode++;
                     if (m_CurrentNode == m_Nodes.Count)
@@ -73,7 +73,7 @@ public class TripwireTrack : IGameStateReactor
                     }
 
                 }
-                else if (num > m_CurrentNode || num < m_CurrentNode - 1)
+                else if (trippedIndex > m_CurrentNode || trippedIndex < m_CurrentNode - 1)
                 {
                     m_CurrentNode = 0;
                     if (m_SigSrc != null)
