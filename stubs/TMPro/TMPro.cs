@@ -21,28 +21,19 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         bool m_Focused;
 
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public bool isFocused => m_Focused;
 
         public string text
         {
             get => m_Text;
-            set
-            {
-                if (m_Text == value)
-                    return;
-                m_Text = value ?? "";
-                m_OnValueChanged.Invoke(m_Text);
-            }
+            set { m_Text = value ?? ""; }
         }
 
         // As TMP: selecting the field starts editing, deselecting (or deactivating) ends it with onEndEdit.
@@ -66,7 +57,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 

@@ -117,7 +117,7 @@ namespace UnityEngine
             GameObject go = b.gameObject;
             if (!go.activeInHierarchy)
             {
-                StopCoroutines(b, null);
+                StopCoroutines(b);
                 if (b.e_On)
                 {
                     b.e_On = false;
@@ -207,7 +207,7 @@ namespace UnityEngine
         {
             c.destroyed = true;
             if (c is MonoBehaviour b)
-                StopCoroutines(b, null);
+                StopCoroutines(b);
         }
 
         // ---- Instantiate: copy the tree, copy each component's fields, point references inside the tree at the copies.
@@ -336,17 +336,17 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine { owner = owner, routine = routine };
+            Coroutine co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             coroutines.Add(co);
             Step(co);
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in coroutines)
-                if (ReferenceEquals(co.owner, owner) && (routine == null || co.routine == routine))
+                if (ReferenceEquals(co.owner, owner))
                     co.done = true;
         }
 
@@ -403,7 +403,7 @@ namespace UnityEngine
         internal static void AddInvoke(MonoBehaviour owner, string method, float time) => invokes.Add((owner, method, Time.s_Time + time));
 
         internal static void CancelInvoke(MonoBehaviour owner, string method) =>
-            invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
+            invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && i.method == method);
 
         static void RunInvokes()
         {
@@ -554,7 +554,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal double until;

@@ -22,7 +22,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public bool activeSelf => m_Active;
         public bool activeInHierarchy
         {

@@ -8,11 +8,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0, bool depthTest = true) { }
     }
 
@@ -41,8 +38,6 @@ namespace UnityEngine
                 return dir;
             }
         }
-
-        public static void Quit() { }
     }
 
     // Kept as "key<TAB>value" lines in PlayerPrefs.txt in the data folder, written on each change.
@@ -116,6 +111,5 @@ namespace UnityEngine
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type type) { m_Type0 = type; }
-        public RequireComponent(Type type, Type type2) { m_Type0 = type; m_Type1 = type2; }
     }
 }

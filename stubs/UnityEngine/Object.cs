@@ -26,7 +26,6 @@ namespace UnityEngine
             return an || bn ? an && bn : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
 
         // Destroyed at the end of the frame (or t seconds later), as Unity does.
         public static void Destroy(Object obj, float t = 0f) => Engine.QueueDestroy(obj, t);
@@ -105,10 +104,8 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine);
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
     }
 
     public class ScriptableObject : Object

@@ -278,7 +278,6 @@ namespace UnityEngine
         public bool enabled = true;
         public bool isTrigger;
         public PhysicMaterial sharedMaterial;
-        public PhysicMaterial material { get { return sharedMaterial; } set { sharedMaterial = value; } }
         public Rigidbody attachedRigidbody => gameObject.GetComponentInParent<Rigidbody>(true);
 
         internal static float MaxAbs(float a, float b) => Math.Max(Math.Abs(a), Math.Abs(b));

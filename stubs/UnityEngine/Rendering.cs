@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public string text { get; }
         public TextAsset(string text) { this.text = text; }
-        public TextAsset() : this("") { }
     }
 
     public class Material : Object

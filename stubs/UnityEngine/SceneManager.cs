@@ -7,7 +7,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex { get; internal set; }
-        public string name { get; internal set; }
     }
 
     public static class SceneManager
@@ -19,7 +18,7 @@ namespace UnityEngine.SceneManagement
         public static void RegisterScene(string name, Action build) => scenes.Add((name, build));
 
         public static Scene GetActiveScene() =>
-            new Scene { buildIndex = active, name = active >= 0 ? scenes[active].name : "" };
+            new Scene { buildIndex = active };
 
         public static void LoadScene(string sceneName)
         {

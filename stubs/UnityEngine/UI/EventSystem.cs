@@ -15,14 +15,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem)
-        {
-            m_EventSystem = eventSystem;
-        }
-
-        public GameObject selectedObject => m_EventSystem.currentSelectedGameObject;
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class EventSystem : MonoBehaviour
