@@ -2,7 +2,6 @@
 // its menus, ManagerEditor with the editor UI and cursor, replays, cameras, PropFinder with the prop prefabs, and the
 // listeners the scene's buttons and fields hold.
 using Cinemachine;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;

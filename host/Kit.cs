@@ -1,4 +1,4 @@
-// Host: small builders for the game scene's blank objects: UI panels, labels, controls, colliders, bodies and curves.
+// Host: small builders for the scenes' blank objects: UI panels, labels, controls, colliders, bodies and curves.
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
