@@ -210,7 +210,7 @@ public static class LevelSerializer
         }
 
         // The settings are all going to be optional because the version that doesn't have them is version 1.00
-        Dictionary<string, object> settings = json.ContainsKey(sSettings) ? json[sSettings] as Dictionary<string, object> : new Dictionary<string, object>();
+        Dictionary<string, object> settings = _getSettings(json);
         if(settings.ContainsKey(sLevelName))
         {
             LevelData.Instance.levelName = settings[sLevelName] as string;
@@ -263,7 +263,7 @@ public static class LevelSerializer
         }
         var data = File.ReadAllText(path);
         var json = Json.Deserialize(data) as Dictionary<string, object>;
-        Dictionary<string, object> settings = json.ContainsKey(sSettings) ? json[sSettings] as Dictionary<string, object> : new Dictionary<string, object>();
+        Dictionary<string, object> settings = _getSettings(json);
 
         if(settings.ContainsKey(sLevelName))
         {
@@ -299,7 +299,7 @@ public static class LevelSerializer
         medalTime = 0f;
         medalScore = 0;
         var json = Json.Deserialize(levelData) as Dictionary<string, object>;
-        Dictionary<string, object> settings = json.ContainsKey(sSettings) ? json[sSettings] as Dictionary<string, object> : new Dictionary<string, object>();
+        Dictionary<string, object> settings = _getSettings(json);
 
         if (settings.ContainsKey(sLevelName))
         {
@@ -337,7 +337,7 @@ public static class LevelSerializer
         topScore = 1000;
         botScore = 10;
         var json = Json.Deserialize(levelData) as Dictionary<string, object>;
-        Dictionary<string, object> settings = json.ContainsKey(sSettings) ? json[sSettings] as Dictionary<string, object> : new Dictionary<string, object>();
+        Dictionary<string, object> settings = _getSettings(json);
 
         if (settings.ContainsKey(sLevelName))
         {
@@ -449,6 +449,12 @@ public static class LevelSerializer
     #endregion // Utility
 
     #region Helpers
+
+    // a level file with no settings section reads as one with empty settings
+    private static Dictionary<string, object> _getSettings(Dictionary<string, object> json)
+    {
+        return json.ContainsKey(sSettings) ? json[sSettings] as Dictionary<string, object> : new Dictionary<string, object>();
+    }
 
     private static int _findTarget(GameObject target, PlaceableObject[] objects)
     {
